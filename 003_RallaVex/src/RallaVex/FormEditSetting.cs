@@ -253,7 +253,7 @@ namespace RallaVex
                 ini_setting["Main"]["AutoDeleteLogsDays"] = Program.cSetting.AutoDeleteLogsDays;
                 ini_setting["Main"]["LogoutUnattendedNotJob"] = Program.cSetting.LogoutUnattendedNotJob;
 
-                parser.SaveFile(settingpath, ini_setting, Encoding.Default);
+                parser.WriteFile(settingpath, ini_setting, Encoding.Default);
 
                 ini_proxy["Main"]["NoProxy"] = Program.cSetting.Proxy_NoProxy;
                 ini_proxy["Main"]["SystemProxy"] = Program.cSetting.Proxy_SystemProxy;
@@ -265,7 +265,7 @@ namespace RallaVex
                 ini_proxy["Main"]["Username"] = Program.cSetting.Proxy_Username;
                 ini_proxy["Main"]["Password"] = Program.cSetting.Proxy_Password;
 
-                parser.SaveFile(proxypath, ini_proxy, Encoding.Default);
+                parser.WriteFile(proxypath, ini_proxy, Encoding.Default);
 
                 return true;
             }
