@@ -8,3 +8,10 @@ if [ -n "$missing" ]; then
   apt-get update -qq
   apt-get install -y -qq --no-install-recommends $missing
 fi
+# Mono's machine registry gets the Windows profile list that the installer's settings screen reads:
+# each folder under /home with an AppData/Roaming folder of its own is an account there.
+profiles="/etc/mono/registry/LocalMachine/software/microsoft/windows nt/currentversion/profilelist"
+if [ ! -f "$profiles/values.xml" ]; then
+  mkdir -p "$profiles"
+  echo '<values><value name="ProfilesDirectory" type="string">/home</value></values>' > "$profiles/values.xml"
+fi

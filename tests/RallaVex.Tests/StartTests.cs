@@ -8,6 +8,7 @@ namespace RallaVex.Tests
         [Fact]
         public void FreshProfileStartsAtMainScreen()
         {
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\RallaVex", false);
             Program.cWork = new ClassWork();
             Program.cWork.Initialize();
 

@@ -118,7 +118,7 @@ namespace RallaVex
             try
             {
                 Assembly _assembly = Assembly.GetExecutingAssembly();
-                var path = _assembly.CodeBase.Substring(8).Replace("/", "\\");
+                var path = new Uri(_assembly.CodeBase).LocalPath;
                 return path;
             }
             catch { return ""; }

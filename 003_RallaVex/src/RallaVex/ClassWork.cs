@@ -101,8 +101,12 @@ namespace RallaVex
                 StartInstallAsync();
             });
 
-            SetLastInstallPath(Const.InstallPath);
-            SetDefaultLanguage(Const.DefaultLanguage);
+            // A cancelled install has been rolled back, so it records nothing.
+            if (!IsBreak)
+            {
+                SetLastInstallPath(Const.InstallPath);
+                SetDefaultLanguage(Const.DefaultLanguage);
+            }
 
             InstallProgress?.Invoke("Установка завершена...", 0);
         }
@@ -234,6 +238,11 @@ namespace RallaVex
             }
             finally
             {
+                // Exactly one of these callbacks runs. BreakInstall swaps in a callback that runs
+                // a full uninstall on this worker thread, with the backup control still alive.
+                if (doInstallCompleted != null && !IsBreak) doInstallCompleted();
+                if (doBreakCompleted != null && IsBreak) doBreakCompleted();
+
                 // Only a backup control created by StartInstall is disposed here; one created by
                 // StartUninstall stays and is reused by the next run.
                 if (cBackupControl.BackupCreator == ClassBackupControl.BackupCreatorEnum.Install)
@@ -241,11 +250,6 @@ namespace RallaVex
                     cBackupControl.Dispose();
                     cBackupControl = null;
                 }
-
-                // Exactly one of these callbacks runs. BreakInstall swaps in a callback that runs
-                // a full uninstall on this worker thread.
-                if (doInstallCompleted != null && !IsBreak) doInstallCompleted();
-                if (doBreakCompleted != null && IsBreak) doBreakCompleted();
             }
         }
         private void InstallFileAssociation()

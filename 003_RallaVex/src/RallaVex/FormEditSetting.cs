@@ -205,8 +205,8 @@ namespace RallaVex
             {
                 string appdata = ClassHelper.GetFolderUsers(account);
                 appdata = Path.Combine(appdata, "AppData", "Roaming");
-                string settingpath = Path.Combine(appdata, "DalroNo Data", "Setting", "setting.ini");
-                string proxypath = Path.Combine(appdata, "DalroNo Data", "Setting", "proxy.ini");
+                string settingpath = Path.Combine(appdata, "Zenrato RPA Data", "Setting", "setting.ini");
+                string proxypath = Path.Combine(appdata, "Zenrato RPA Data", "Setting", "proxy.ini");
 
                 // Only the Setting folder is created here; proxy.ini sits in the same folder, so
                 // one call covers both files.

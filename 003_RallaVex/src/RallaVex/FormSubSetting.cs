@@ -58,7 +58,7 @@ namespace RallaVex
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "FormSubSetting";
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.Load += new EventHandler(this.FormSubSetting_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
