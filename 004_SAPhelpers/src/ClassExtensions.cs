@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -134,7 +135,10 @@ namespace SAPhelpers
                     // BeginInvoke is the only way to cancel on COM blockages without killing the thread.
                     // .NET's Thread.Abort doesn't work on STA COM threads waiting for OS-level COM returns.
                     // So, we run it in ThreadPool and poll with a watchdog.
-                    sapInvokeAction = () => targetMethod.Invoke(_base, parameters);
+                    // A recorded block keeps its parameters as text, so each is converted to
+                    // the type the action takes.
+                    Object[] args = parameters == null ? null : targetMethod.GetParameters().Select((p, i) => Convert.ChangeType(parameters[i], p.ParameterType)).ToArray();
+                    sapInvokeAction = () => targetMethod.Invoke(_base, args);
                     asyncResult = sapInvokeAction.BeginInvoke(null, null);
 
                     Int32 execWaited = 0;

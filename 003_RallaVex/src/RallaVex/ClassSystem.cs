@@ -718,7 +718,7 @@ namespace RallaVex
             return builder.ToString();
         }
 
-        internal static string ToBase64(string value)
+        internal static string ToBase64(this string value)
         {
             var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(value);
             return System.Convert.ToBase64String(plainTextBytes);
