@@ -85,6 +85,7 @@ namespace BravaRex
                 {
                     Title = Title,
                     AllowMultiple = false,
+                    SuggestedStartLocation = await WindowOpenFile.StartFolder(StorageProvider, InitialDirectory),
                 };
 
                 IReadOnlyList<Avalonia.Platform.Storage.IStorageFolder> f = await StorageProvider.OpenFolderPickerAsync(folderPickerOpenOptions1);

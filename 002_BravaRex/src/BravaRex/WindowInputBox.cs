@@ -75,9 +75,9 @@ namespace BravaRex
             Width = w;
             Height = h;
 
-            button2.Content = Resources.buttonOK;
+            button2.Content = Properties.Resources.buttonOK;
             button2.Tag = "OK";
-            button3.Content = Resources.buttonCancel;
+            button3.Content = Properties.Resources.buttonCancel;
             button3.Tag = "Cancel";
             AcceptButton = button2;
             CancelButton = button3;
