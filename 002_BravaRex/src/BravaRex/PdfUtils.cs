@@ -35,13 +35,13 @@ namespace BravaRex
                             continue;
                         }
 
-                        PdfDictionary resources = dic.GetAsDict(PdfName.RESOURCES);
+                        PdfDictionary resources = dic.GetAsDict(PdfName.Resources);
                         if (resources == null)
                         {
                             continue;
                         }
 
-                        PdfDictionary xobjects = resources.GetAsDict(PdfName.XOBJECT);
+                        PdfDictionary xobjects = resources.GetAsDict(PdfName.Xobject);
                         if (xobjects == null)
                         {
                             continue;
@@ -66,10 +66,10 @@ namespace BravaRex
                     PdfDictionary dic = r.GetPageN(PageIndex);
                     if (dic != null)
                     {
-                        PdfDictionary resources = dic.GetAsDict(PdfName.RESOURCES);
+                        PdfDictionary resources = dic.GetAsDict(PdfName.Resources);
                         if (resources != null)
                         {
-                            PdfDictionary xobjects = resources.GetAsDict(PdfName.XOBJECT);
+                            PdfDictionary xobjects = resources.GetAsDict(PdfName.Xobject);
                             if (xobjects != null)
                             {
                                 foreach (PdfName item in xobjects.Keys.ToArray())

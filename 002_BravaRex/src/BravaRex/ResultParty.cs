@@ -37,6 +37,23 @@ namespace BravaRex
         #region Методы...
 
         /// <summary>
+        /// Адрес сервиса подсказок Dadata; null - адрес по умолчанию клиента
+        /// </summary>
+        public static string DadataUrl { get; set; } = null;
+
+        /// <summary>
+        /// Поиск организации или ИП по ИНН через Dadata: реквизиты первой найденной записи или
+        /// null, если ничего не найдено. Ошибка запроса выбрасывается.
+        /// </summary>
+        public static ResultParty FindByInn(string token, string inn)
+        {
+            var client = new Dadata.SuggestClientAsync(token, DadataUrl);
+            var response = client.FindParty(inn).GetAwaiter().GetResult();
+            var party = response.suggestions.FirstOrDefault();
+            return party == null ? null : Parse(party.data);
+        }
+
+        /// <summary>
         /// Returns null instead of throwing when any field it reads is missing, for example a
         /// record with no address or management block, or a name that is null.
         /// </summary>

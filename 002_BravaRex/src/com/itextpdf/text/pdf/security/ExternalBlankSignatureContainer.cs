@@ -1,5 +1,4 @@
 using System.IO;
-using iTextSharp.text.error_messages;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.security;
 
@@ -20,8 +19,8 @@ namespace com.itextpdf.text.pdf.security {
 
         public ExternalBlankSignatureContainer(PdfName filter, PdfName subFilter) {
             sigDic = new PdfDictionary();
-            sigDic.Put(PdfName.FILTER, filter);
-            sigDic.Put(PdfName.SUBFILTER, subFilter);
+            sigDic.Put(PdfName.Filter, filter);
+            sigDic.Put(PdfName.Subfilter, subFilter);
         }
 
         /// <summary>
@@ -34,8 +33,8 @@ namespace com.itextpdf.text.pdf.security {
         }
 
         public virtual void ModifySigningDictionary(PdfDictionary signDic) {
-            // PutAll overwrites any keys already in signDic, such as Filter and SubFilter.
-            signDic.PutAll(sigDic);
+            // Merge overwrites any keys already in signDic, such as Filter and SubFilter.
+            signDic.Merge(sigDic);
         }
 	}
 }
