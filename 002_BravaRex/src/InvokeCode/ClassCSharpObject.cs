@@ -45,6 +45,8 @@ namespace InvokeCode
                 ret.jsData = Newtonsoft.Json.JsonConvert.DeserializeObject<JsonCSharp>(valuejson);
                 if (ret.jsData == null)
                     return null;
+                // Fills what the JSON left out (collections, default namespaces), as Deserialize does.
+                ret.jsData.Initialize();
                 // The hash is taken after HTML decoding, so CompileLibrary and RemoveLastLibrary
                 // must decode the same way to name the same .lib file.
                 ret.jsDataHash = ClassSystem.ToMD5(valuejson).ToNamespace();

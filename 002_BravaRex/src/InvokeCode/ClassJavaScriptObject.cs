@@ -30,6 +30,8 @@ namespace InvokeCode
                 ret.jsData = Newtonsoft.Json.JsonConvert.DeserializeObject<JsonJavaScript>(valuejson);
                 if (ret.jsData == null)
                     return null;
+                // Fills what the JSON left out (collections, default namespaces), as Deserialize does.
+                ret.jsData.Initialize();
                 ret.jsDataHash = ClassSystem.ToMD5(valuejson).ToNamespace();
                 foreach (JavaScriptVariable v in ret.jsData.Variables)
                 {

@@ -42,6 +42,8 @@ namespace InvokeCode
                 {
                     return null;
                 }
+                // Fills what the JSON left out (collections, default namespaces), as Deserialize does.
+                objReturn.jsData.Initialize();
 
                 //OBTEM NOME DA DLL
                 objReturn.jsDataHash = ClassSystem.ToMD5(valuejson).ToNamespace();
@@ -642,8 +644,8 @@ namespace InvokeCode
                 }
 
                 List<string> searchPyPaths = new List<string>();
-                // With no Python path configured, both /usr/lib and /usr/lib64 are searched, along
-                // with their python* subfolders.
+                // With no Python path configured, /usr/lib, /usr/lib64 and the multiarch folders
+                // are searched, along with the python* subfolders.
                 if ((pythonPath ?? "").Trim().Length == 0)
                 {
                     var paths1 = Directory.GetDirectories("/usr/lib", "python*", SearchOption.TopDirectoryOnly);
@@ -652,11 +654,16 @@ namespace InvokeCode
                     // 3.11 above 3.9, and Last() picks the highest version found.
                     searchPyPaths.AddRange(paths1);
 
-                    var paths2 = Directory.GetDirectories("/usr/lib64", "python*", SearchOption.TopDirectoryOnly);
-                    searchPyPaths.AddRange(paths2);
+                    // /usr/lib64 may not exist, and Debian keeps libpython in the multiarch folder
+                    // (/usr/lib/x86_64-linux-gnu, /usr/lib/aarch64-linux-gnu).
+                    if (Directory.Exists("/usr/lib64"))
+                    {
+                        searchPyPaths.AddRange(Directory.GetDirectories("/usr/lib64", "python*", SearchOption.TopDirectoryOnly));
+                        searchPyPaths.Add("/usr/lib64");
+                    }
+                    searchPyPaths.AddRange(Directory.GetDirectories("/usr/lib", "*-linux-gnu", SearchOption.TopDirectoryOnly));
 
                     searchPyPaths.Add("/usr/lib");
-                    searchPyPaths.Add("/usr/lib64");
                 }
                 else
                 {
@@ -684,7 +691,8 @@ namespace InvokeCode
                 {
                     try
                     {
-                        string[] files = Directory.GetFiles(pys, "libpython*", SearchOption.TopDirectoryOnly);
+                        // Only shared libraries: a static libpython*.a beside them can not be loaded.
+                        string[] files = Directory.GetFiles(pys, "libpython*.so*", SearchOption.TopDirectoryOnly);
 
                         if (IsLorrotixTest())
                         {

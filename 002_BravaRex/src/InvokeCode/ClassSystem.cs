@@ -2,6 +2,7 @@ using Microsoft.CodeAnalysis;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -51,6 +52,25 @@ namespace InvokeCode
             }
         }
 
+        /// <summary>
+        /// Makes the text usable as part of a namespace or class name: characters other than
+        /// letters, digits and '_' become '_'.
+        /// </summary>
+        public static string ToNamespace(this string value)
+        {
+            return new string(value.Select(c => char.IsLetterOrDigit(c) || c == '_' ? c : '_').ToArray());
+        }
+
+        /// <summary>
+        /// A compile error as "(line,column): error ID: message", with the line counted from the
+        /// first line of the user's code, which the generated code places at line offset + 1.
+        /// </summary>
+        public static string ToString(this Diagnostic diagnostic, int offset)
+        {
+            var position = diagnostic.Location.GetLineSpan().StartLinePosition;
+            return $"({position.Line + 1 - offset},{position.Character + 1}): {diagnostic.Severity.ToString().ToLower()} {diagnostic.Id}: {diagnostic.GetMessage()}";
+        }
+
         #region Referencias globales
 
         /* Referencias de codigo globales comunes */
@@ -68,6 +88,7 @@ namespace InvokeCode
             references.Add(MetadataReference.CreateFromFile(Path.Combine(refs, "System.Data.dll")));
             references.Add(MetadataReference.CreateFromFile(Path.Combine(refs, "System.Runtime.dll")));
 
+            AddPlatformReferences(references);
             return references;
         }
 
@@ -89,6 +110,7 @@ namespace InvokeCode
             references.Add(MetadataReference.CreateFromFile(Path.Combine(refs, "Microsoft.VisualBasic.dll")));
             references.Add(MetadataReference.CreateFromFile(Path.Combine(refs, "Microsoft.VisualBasic.Core.dll")));
 
+            AddPlatformReferences(references);
             return references;
         }
 
@@ -109,7 +131,23 @@ namespace InvokeCode
             references.Add(MetadataReference.CreateFromFile(Path.Combine(refs, "System.Data.dll")));
             references.Add(MetadataReference.CreateFromFile(Path.Combine(refs, "System.Runtime.dll")));
 
+            AddPlatformReferences(references);
             return references;
+        }
+        /// <summary>
+        /// On .NET (Core) the files above are only facades: the types live in the other platform
+        /// assemblies (System.Data.Common, System.Collections, System.Drawing.Primitives...), so
+        /// every assembly the runtime trusts is referenced too, each file once.
+        /// </summary>
+        private static void AddPlatformReferences(List<MetadataReference> references)
+        {
+            string platform = AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES") as string;
+            if (platform == null) return;
+            var added = new HashSet<string>(references.OfType<PortableExecutableReference>().Select(r => r.FilePath));
+            foreach (string file in platform.Split(Path.PathSeparator))
+            {
+                if (File.Exists(file) && added.Add(file)) references.Add(MetadataReference.CreateFromFile(file));
+            }
         }
         #endregion
     }

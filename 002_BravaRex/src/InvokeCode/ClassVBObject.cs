@@ -44,6 +44,8 @@ namespace InvokeCode
                 classCSharp.jsData = Newtonsoft.Json.JsonConvert.DeserializeObject<JsonVB>(valuejson);
                 if (classCSharp.jsData == null)
                    return null;
+                // Fills what the JSON left out (collections, default namespaces), as Deserialize does.
+                classCSharp.jsData.Initialize();
 
                 // The hash names both the cached library file and the generated namespace, so
                 // identical JSON reuses the same compiled library.

@@ -150,6 +150,94 @@ namespace InvokeCode
             };
         }
     }
+    public class JsonVB
+    {
+        [JsonProperty("variables")]
+        public List<VBVariable> Variables { get; set; }
+        [JsonProperty("dlls")]
+        public List<string> Dlls { get; set; }
+        [JsonProperty("namespaces")]
+        public List<string> Namespaces { get; set; }
+
+        /// <summary>
+        /// Fills the collections that JSON left null and adds the default imports, as
+        /// JsonCSharp.Initialize does.
+        /// </summary>
+        internal void Initialize()
+        {
+            if (this.Code == null)
+            {
+                this.Code = "";
+            }
+            if (this.Variables == null)
+            {
+                this.Variables = new List<VBVariable>();
+            }
+            if (this.Dlls == null)
+            {
+                this.Dlls = new List<string>();
+            }
+            if (this.Namespaces == null)
+            {
+                this.Namespaces = new List<string>();
+            }
+            foreach (string ns in new[] { "System", "System.Collections", "System.Collections.Generic", "System.Data", "System.Diagnostics", "System.Drawing", "System.IO", "System.Linq", "System.Security", "System.Text" })
+            {
+                if (this.Namespaces.Contains(ns) == false)
+                {
+                    this.Namespaces.Add(ns);
+                }
+            }
+        }
+        internal string Serialize()
+        {
+            return System.Web.HttpUtility.HtmlEncode(JsonConvert.SerializeObject(this));
+        }
+        internal static JsonVB Deserialize(string value)
+        {
+            JsonVB jObj = new JsonVB();
+            try
+            {
+                value = System.Web.HttpUtility.HtmlDecode(value);
+                jObj = JsonConvert.DeserializeObject<JsonVB>(value);
+                if (jObj == null)
+                {
+                    jObj = new JsonVB();
+                }
+            }
+            catch
+            {
+            }
+            jObj.Initialize();
+            return jObj;
+        }
+
+        [JsonProperty("code")]
+        public string Code { get; set; } = "";
+    }
+    public class VBVariable
+    {
+        [JsonProperty("psname")]
+        public string PSName { get; set; } = "";
+        [JsonProperty("vbname")]
+        public string VBName { get; set; } = "";
+        [JsonProperty("type")]
+        public string Type { get; set; } = "String";
+        [JsonProperty("dir")]
+        public string Direction { get; set; } = "In";
+        [JsonIgnore]
+        public object Value { get; set; }
+        internal VBVariable Copy()
+        {
+            return new VBVariable()
+            {
+                PSName = this.PSName,
+                VBName = this.VBName,
+                Direction = this.Direction,
+                Type = this.Type,
+            };
+        }
+    }
     public class JsonJavaScript
     {
         [JsonProperty("variables")]
