@@ -24,6 +24,12 @@ namespace MainHelpers
         }
 
         /// <summary>
+        /// The robot program that is running (Robot\ProcessAgent.exe when installed); its licence
+        /// file lies beside it.
+        /// </summary>
+        public static string FileRobot => System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "";
+
+        /// <summary>
         /// The log folder, created on first use; the temp folder when it can't be.
         /// </summary>
         public static string PathLog

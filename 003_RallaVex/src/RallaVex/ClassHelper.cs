@@ -13,7 +13,7 @@ using IniParser;
 
 namespace RallaVex
 {
-    public class ClassHelper
+    public partial class ClassHelper
     {
         /// <summary>
         /// True only when the per-user uninstall entry exists and its DisplayName equals this
@@ -403,23 +403,6 @@ namespace RallaVex
                 catch { }
             }
             catch { }
-        }
-
-        /// <summary>
-        /// Throws if the ProfileList key or its value is absent; callers must catch this.
-        /// </summary>
-        internal static string GetFolderUsers(string account = "")
-        {
-            string path;
-            using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList"))
-            {
-                path = key.GetValue("ProfilesDirectory").ToString();
-                path = Environment.ExpandEnvironmentVariables(path);
-                if (!String.IsNullOrEmpty(account)) {
-                    path = Path.Combine(path, account);
-                }           
-            }
-            return path;
         }
 
         /// <summary>
