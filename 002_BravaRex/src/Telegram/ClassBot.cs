@@ -42,6 +42,10 @@ namespace Telegram
         public bool DisableNotification { get; set; }
         public bool DisableWebPagePreview { get; set; }
         public bool IsFormattingHtml { get; set; }
+        /// <summary>
+        /// The Bot API server; null is Telegram's own. Read by CreateConnection.
+        /// </summary>
+        public string? BaseUrl { get; set; }
         private System.Collections.Generic.SynchronizedCollection<BotMessage> ReceivedMessages = new System.Collections.Generic.SynchronizedCollection<BotMessage>();
         private System.Collections.Generic.SynchronizedCollection<BotChat> ListChats = new System.Collections.Generic.SynchronizedCollection<BotChat>();
 
@@ -65,7 +69,7 @@ namespace Telegram
             get
             {
                 // A client that exists but has no BotId above zero does not count as connected.
-                return (Client == null ? false : (Client.BotId.GetValueOrDefault() > 0));
+                return (Client == null ? false : (Client.BotId > 0));
             }
         }
 
@@ -110,7 +114,7 @@ namespace Telegram
                     }
                 }
 
-                Client = new Telegram.Bot.TelegramBotClient(botToken, httpClient);
+                Client = new Telegram.Bot.TelegramBotClient(new TelegramBotClientOptions(botToken, BaseUrl), httpClient);
                 // This must run after Client is assigned, because the data file path is built from
                 // Client.BotId. Loading before the client exists would throw, and the empty catch
                 // in LoadListChats would leave the chat list empty.
@@ -118,10 +122,10 @@ namespace Telegram
                 Client.Timeout = TimeSpan.FromSeconds(_Timeout);
                 // This is the first real request. A bad token or an unreachable proxy fails here
                 // and lands in the catch below, not later during polling.
-                BotUser = Client.GetMeAsync().GetAwaiter().GetResult();
+                BotUser = Client.GetMe().GetAwaiter().GetResult();
                 // Polling with getUpdates is rejected while a webhook is set for the bot, so the
                 // webhook is removed before receiving starts.
-                Client.DeleteWebhookAsync().GetAwaiter().GetResult();
+                Client.DeleteWebhook().GetAwaiter().GetResult();
                 CTS = new CancellationTokenSource();
                 ReceiverOptions receiverOptions = new ReceiverOptions()
                 {
@@ -152,9 +156,9 @@ namespace Telegram
                     // Cancelling the token stops the polling loop that StartReceiving began.
                     CTS.Cancel();
                 }
-                // If CloseAsync throws, the empty catch skips the lines below, so Client and CTS
+                // If Close throws, the empty catch skips the lines below, so Client and CTS
                 // stay set and IsConnected can still report true.
-                Client.CloseAsync().GetAwaiter().GetResult();
+                Client.Close().GetAwaiter().GetResult();
                 this.Client = null;
                 this.CTS = null;
             }
@@ -162,6 +166,15 @@ namespace Telegram
             {
             }
         }
+
+        /// <summary>
+        /// A reply or thread id of 0 (none given, or not a number) is sent as none.
+        /// </summary>
+        private static ReplyParameters? Reply(int replyToMessageId) => replyToMessageId > 0 ? new ReplyParameters { MessageId = replyToMessageId } : null;
+
+        private static int? Thread(int threadId) => threadId > 0 ? threadId : null;
+
+        private LinkPreviewOptions LinkPreview() => new LinkPreviewOptions { IsDisabled = this.DisableWebPagePreview };
 
         private async Task HandleUpdateAsync(ITelegramBotClient botClient, Update update, CancellationToken cancellationToken)
         {
@@ -286,18 +299,18 @@ namespace Telegram
                 try
                 {
                     var chatid = this.CreateChatId(chatid2username);
-                    var chat = this.Client.GetChatAsync(chatid).GetAwaiter().GetResult();
-                    // Text that is not a number, such as null or empty, parses as 0, and 0 is sent
-                    // as the reply id.
+                    var chat = this.Client.GetChat(chatid).GetAwaiter().GetResult();
+                    // Text that is not a number, such as null or empty, parses as 0, which sends no
+                    // reply id.
                     int.TryParse(messageid, out var replyToMessageId);
                     ParseMode? parsemode = null;
                     if (this.IsFormattingHtml)
                     {
                         parsemode = ParseMode.Html;
                     }
-                    // A null or non-numeric thread id becomes 0 and is passed as messageThreadId.
+                    // A null or non-numeric thread id becomes 0, which sends no thread id.
                     int.TryParse(threadid, out var iThreadId);
-                    var msg = this.Client.SendTextMessageAsync(chatid, text, messageThreadId: iThreadId, replyToMessageId: replyToMessageId, parseMode: parsemode, disableWebPagePreview: (this.DisableWebPagePreview), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendMessage(chatid, text, messageThreadId: Thread(iThreadId), replyParameters: Reply(replyToMessageId), parseMode: parsemode ?? default, linkPreviewOptions: LinkPreview(), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -326,7 +339,7 @@ namespace Telegram
                     // Editing needs a real message id. Non-numeric text throws here, and that
                     // exception goes through the same retry check as a network failure.
                     var iMsgId = int.Parse(messageid);
-                    var msg = this.Client.EditMessageCaptionAsync(chatid, iMsgId, text).GetAwaiter().GetResult();
+                    var msg = this.Client.EditMessageCaption(chatid, iMsgId, text).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -358,7 +371,7 @@ namespace Telegram
                     {
                         parsemode = ParseMode.Html;
                     }
-                    var msg = this.Client.EditMessageTextAsync(chatid, iMsgId, text, parsemode, disableWebPagePreview: (this.DisableWebPagePreview)).GetAwaiter().GetResult();
+                    var msg = this.Client.EditMessageText(chatid, iMsgId, text, parsemode ?? default, linkPreviewOptions: LinkPreview()).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -413,7 +426,7 @@ namespace Telegram
                         parsemode = ParseMode.Html;
                     }
                     var keyboardmarkup = new InlineKeyboardMarkup(keyboard);
-                    var msg = this.Client.EditMessageTextAsync(chatid, iMsgId, text, parsemode, disableWebPagePreview: (this.DisableWebPagePreview), replyMarkup: keyboardmarkup).GetAwaiter().GetResult();
+                    var msg = this.Client.EditMessageText(chatid, iMsgId, text, parsemode ?? default, linkPreviewOptions: LinkPreview(), replyMarkup: keyboardmarkup).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -475,7 +488,7 @@ namespace Telegram
                     }
                     int.TryParse(threadid, out var iThreadId);
                     var keyboardmarkup = new InlineKeyboardMarkup(keyboard);
-                    var msg = this.Client.SendTextMessageAsync(chatid, text, messageThreadId: iThreadId, parseMode: parsemode, disableWebPagePreview: this.DisableWebPagePreview, replyToMessageId: replyToMessageId, disableNotification: this.DisableNotification, replyMarkup: keyboardmarkup).GetAwaiter().GetResult();
+                    var msg = this.Client.SendMessage(chatid, text, messageThreadId: Thread(iThreadId), parseMode: parsemode ?? default, linkPreviewOptions: LinkPreview(), replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification, replyMarkup: keyboardmarkup).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -515,7 +528,7 @@ namespace Telegram
                         lastName = null;
                     }
                     int.TryParse(threadid, out var iThreadId);
-                    var msg = this.Client.SendContactAsync(chatid, phoneNumber, firstName, iThreadId, lastName, vCard: null, this.DisableNotification, protectContent: null, replyToMessageId:replyToMessageId).GetAwaiter().GetResult();
+                    var msg = this.Client.SendContact(chatid, phoneNumber, firstName, lastName, vcard: null, messageThreadId: Thread(iThreadId), disableNotification: this.DisableNotification, replyParameters: Reply(replyToMessageId)).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -567,7 +580,7 @@ namespace Telegram
                     // Only the file name is uploaded as the document name, not the local directory
                     // path.
                     var metafile = new Telegram.Bot.Types.InputFileStream(stream, System.IO.Path.GetFileName(filename));
-                    var msg = this.Client.SendDocumentAsync(chatid, metafile, iThreadId, caption: caption, parseMode: parsemode, replyToMessageId: replyToMessageId, disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendDocument(chatid, metafile, messageThreadId: Thread(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -614,7 +627,7 @@ namespace Telegram
                     }
                     int.TryParse(threadid, out var iThreadId);
                     var metafile = new Telegram.Bot.Types.InputFileStream(stream, System.IO.Path.GetFileName(filename));
-                    var msg = this.Client.SendPhotoAsync(chatid, metafile, iThreadId, caption: caption, parseMode: parsemode, replyToMessageId: replyToMessageId, disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendPhoto(chatid, metafile, messageThreadId: Thread(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -665,7 +678,7 @@ namespace Telegram
                     // The same upload is built with the InputFile.FromStream factory rather than
                     // the constructor used by the other send methods.
                     var metafile = Telegram.Bot.Types.InputFile.FromStream(stream, System.IO.Path.GetFileName(filename));
-                    var msg = this.Client.SendVoiceAsync(chatid, metafile, iThreadId, caption: caption, parseMode: parsemode, replyToMessageId: replyToMessageId, disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendVoice(chatid, metafile, messageThreadId: Thread(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -713,7 +726,7 @@ namespace Telegram
                     int.TryParse(threadid, out var iThreadId);
                     var metafile = new Telegram.Bot.Types.InputFileStream(stream, System.IO.Path.GetFileName(filename));
 
-                    var msg = this.Client.SendVideoAsync(chatid, metafile, iThreadId, caption: caption, parseMode: parsemode, replyToMessageId: replyToMessageId, disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendVideo(chatid, metafile, messageThreadId: Thread(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -757,7 +770,7 @@ namespace Telegram
                     // file stays, but the next retry deletes it first.
                     using (var stream = System.IO.File.OpenWrite(filename))
                     {
-                        Client.GetInfoAndDownloadFileAsync(fileid, stream).GetAwaiter().GetResult();
+                        Client.GetInfoAndDownloadFile(fileid, stream).GetAwaiter().GetResult();
                     }
                     return TLResult.Success();
                 }

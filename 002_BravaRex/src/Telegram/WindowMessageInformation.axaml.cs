@@ -8,17 +8,13 @@ using System;
 
 namespace Telegram
 {
-	public class WindowMessageInformation : Window
+	public partial class WindowMessageInformation : Window
 	{
 		public bool IsClosed = false;
 
 		public int Timeout = 0;
 
 		public DispatcherTimer TimerClose;
-
-		internal TextBox text_message;
-
-		internal Button but_ok;
 
 		public WindowMessageInformation() 
 		{
@@ -81,17 +77,6 @@ namespace Telegram
 		{
 			text_message.Text = message;
 			await this.ShowDialog(parent);
-		}
-
-		public void InitializeComponent(bool loadXaml = true)
-		{
-			if (loadXaml)
-			{
-				AvaloniaXamlLoader.Load(this);
-			}
-
-			text_message = this.FindNameScope()?.Find<Avalonia.Controls.TextBox>(nameof(text_message));
-			but_ok = this.FindNameScope()?.Find<Avalonia.Controls.Button>(nameof(but_ok));
 		}
 	}
 }
