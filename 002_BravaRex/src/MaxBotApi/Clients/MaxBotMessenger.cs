@@ -88,7 +88,7 @@ namespace MaxBotApi.Clients
                     nmbBody.Link = new NewMessageLink()
                     {
                         Type = messageBody.Link.Type,
-                        Mid = messageBody.Link.Type
+                        Mid = messageBody.Link.Message.Mid
                     };
                 }
                 else if (body is NewMessageBody)
