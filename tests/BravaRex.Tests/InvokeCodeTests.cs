@@ -84,7 +84,7 @@ namespace BravaRex.Tests
             Assert.Equal(new object[] { "hi!", 42, true, 2, new List<string> { "a", "b", "c" }, "hello hi\r\n" }, runner.OutParams.Select(v => v.Value));
 
             Assert.Contains("boom", ClassPythonObject.LoadJsonConf(Conf("raise Exception('boom')", "pythonname"), Project).ExecuteCode());
-            Assert.StartsWith("invalid syntax", ClassPythonObject.LoadJsonConf(Conf("x = = 1", "pythonname"), Project).ExecuteCode());
+            Assert.Equal("invalid syntax (<string>, line 2)", ClassPythonObject.LoadJsonConf(Conf("y = 1\nx = = 1", "pythonname"), Project).ExecuteCode());
         }
 
         [Fact]

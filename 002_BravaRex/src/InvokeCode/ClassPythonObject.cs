@@ -214,7 +214,9 @@ namespace InvokeCode
                 var retornoStr = $"{retorno1}";
                 if (retornoStr.Length > 0)
                 {
-                    return retornoStr;
+                    // Python counts lines of the generated class; the user's code starts after
+                    // ClassPython.CodeOffsetLine of them.
+                    return System.Text.RegularExpressions.Regex.Replace(retornoStr, @"line (\d+)", m => "line " + (int.Parse(m.Groups[1].Value) - ClassPython.CodeOffsetLine));
                 }
 
                 // The order of OutParams must match the out parameters in the generated signature,
@@ -554,6 +556,9 @@ namespace InvokeCode
                     code.AppendLine($"      global {p.PythonName}");
                 }
                 
+                // The class line, the def line and the global lines come before the user code.
+                ClassPython.CodeOffsetLine = 2 + this.OutParams.Count;
+
                 //COLOCA O CODIGO NO IDENT 3 ESPAÇOS (O CODIGO VEM DO EDITOR COM IDENT DE 1 TAB)
                 var lines = pycode.Split(System.Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 foreach (var l in lines)
