@@ -172,7 +172,7 @@ namespace Telegram
         /// </summary>
         private static ReplyParameters? Reply(int replyToMessageId) => replyToMessageId > 0 ? new ReplyParameters { MessageId = replyToMessageId } : null;
 
-        private static int? Thread(int threadId) => threadId > 0 ? threadId : null;
+        private static int? ThreadOrNone(int threadId) => threadId > 0 ? threadId : null;
 
         private LinkPreviewOptions LinkPreview() => new LinkPreviewOptions { IsDisabled = this.DisableWebPagePreview };
 
@@ -310,7 +310,7 @@ namespace Telegram
                     }
                     // A null or non-numeric thread id becomes 0, which sends no thread id.
                     int.TryParse(threadid, out var iThreadId);
-                    var msg = this.Client.SendMessage(chatid, text, messageThreadId: Thread(iThreadId), replyParameters: Reply(replyToMessageId), parseMode: parsemode ?? default, linkPreviewOptions: LinkPreview(), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendMessage(chatid, text, messageThreadId: ThreadOrNone(iThreadId), replyParameters: Reply(replyToMessageId), parseMode: parsemode ?? default, linkPreviewOptions: LinkPreview(), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -488,7 +488,7 @@ namespace Telegram
                     }
                     int.TryParse(threadid, out var iThreadId);
                     var keyboardmarkup = new InlineKeyboardMarkup(keyboard);
-                    var msg = this.Client.SendMessage(chatid, text, messageThreadId: Thread(iThreadId), parseMode: parsemode ?? default, linkPreviewOptions: LinkPreview(), replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification, replyMarkup: keyboardmarkup).GetAwaiter().GetResult();
+                    var msg = this.Client.SendMessage(chatid, text, messageThreadId: ThreadOrNone(iThreadId), parseMode: parsemode ?? default, linkPreviewOptions: LinkPreview(), replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification, replyMarkup: keyboardmarkup).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -528,7 +528,7 @@ namespace Telegram
                         lastName = null;
                     }
                     int.TryParse(threadid, out var iThreadId);
-                    var msg = this.Client.SendContact(chatid, phoneNumber, firstName, lastName, vcard: null, messageThreadId: Thread(iThreadId), disableNotification: this.DisableNotification, replyParameters: Reply(replyToMessageId)).GetAwaiter().GetResult();
+                    var msg = this.Client.SendContact(chatid, phoneNumber, firstName, lastName, vcard: null, messageThreadId: ThreadOrNone(iThreadId), disableNotification: this.DisableNotification, replyParameters: Reply(replyToMessageId)).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -580,7 +580,7 @@ namespace Telegram
                     // Only the file name is uploaded as the document name, not the local directory
                     // path.
                     var metafile = new Telegram.Bot.Types.InputFileStream(stream, System.IO.Path.GetFileName(filename));
-                    var msg = this.Client.SendDocument(chatid, metafile, messageThreadId: Thread(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendDocument(chatid, metafile, messageThreadId: ThreadOrNone(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -627,7 +627,7 @@ namespace Telegram
                     }
                     int.TryParse(threadid, out var iThreadId);
                     var metafile = new Telegram.Bot.Types.InputFileStream(stream, System.IO.Path.GetFileName(filename));
-                    var msg = this.Client.SendPhoto(chatid, metafile, messageThreadId: Thread(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendPhoto(chatid, metafile, messageThreadId: ThreadOrNone(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -678,7 +678,7 @@ namespace Telegram
                     // The same upload is built with the InputFile.FromStream factory rather than
                     // the constructor used by the other send methods.
                     var metafile = Telegram.Bot.Types.InputFile.FromStream(stream, System.IO.Path.GetFileName(filename));
-                    var msg = this.Client.SendVoice(chatid, metafile, messageThreadId: Thread(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendVoice(chatid, metafile, messageThreadId: ThreadOrNone(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
@@ -726,7 +726,7 @@ namespace Telegram
                     int.TryParse(threadid, out var iThreadId);
                     var metafile = new Telegram.Bot.Types.InputFileStream(stream, System.IO.Path.GetFileName(filename));
 
-                    var msg = this.Client.SendVideo(chatid, metafile, messageThreadId: Thread(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
+                    var msg = this.Client.SendVideo(chatid, metafile, messageThreadId: ThreadOrNone(iThreadId), caption: caption, parseMode: parsemode ?? default, replyParameters: Reply(replyToMessageId), disableNotification: this.DisableNotification).GetAwaiter().GetResult();
                     return TLResult.Success(new BotMessage(msg));
                 }
                 catch (Exception ex)
