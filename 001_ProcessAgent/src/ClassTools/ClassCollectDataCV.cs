@@ -454,7 +454,7 @@ namespace ProcessAgent.ClassTools
                                         {
                                             int widthToRight = result4.Item.Rect.Right + 5 - result.Item.Rect.X;
                                             result.Item.Rect.X = result4.Item.Rect.Right + 5;
-                                            result.Item.Rect.Width += widthToRight; 
+                                            result.Item.Rect.Width -= widthToRight;
                                         }
                                     }
                                 }

@@ -30,6 +30,28 @@ namespace MainHelpers
         public static string FileRobot => System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "";
 
         /// <summary>
+        /// The marker file cv.test switches on the computer-vision tool's process log.
+        /// </summary>
+        public static bool IsCVTest
+        {
+            get
+            {
+                try { return File.Exists(Path.Combine(PathData, "cv.test")); }
+                catch { return false; }
+            }
+        }
+
+        /// <summary>
+        /// The table detector program, in the TableDetectorCV folder beside the agent.
+        /// </summary>
+        public static string FileTableDetectorCV => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TableDetectorCV", Path.DirectorySeparatorChar == '\\' ? "TableDetector.exe" : "TableDetector");
+
+        /// <summary>
+        /// A new file name with the extension in the temp folder.
+        /// </summary>
+        public static string GetTempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
+
+        /// <summary>
         /// The log folder, created on first use; the temp folder when it can't be.
         /// </summary>
         public static string PathLog
