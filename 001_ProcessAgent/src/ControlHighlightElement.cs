@@ -16,12 +16,10 @@ namespace ProcessAgent
         public void Start(Action<AutomationElement, string> onSelect, Action onCancel, HighlightType type)
         {
             var bounds = Screen.PrimaryScreen.Bounds;
-            var picture = new Bitmap(bounds.Width, bounds.Height);
+            var picture = Program.helpers.CaptureScreen(bounds);
             using (var g = Graphics.FromImage(picture))
-            {
-                g.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);
-                using (var pen = new Pen(Color.Red, 4)) g.DrawRectangle(pen, 2, 2, bounds.Width - 4, bounds.Height - 4);
-            }
+            using (var pen = new Pen(Color.Red, 4))
+                g.DrawRectangle(pen, 2, 2, bounds.Width - 4, bounds.Height - 4);
             Point? clicked = null;
             using (var overlay = new Form
             {

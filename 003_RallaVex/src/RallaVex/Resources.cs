@@ -32,15 +32,21 @@ namespace RallaVex
             get { using (StreamReader reader = new StreamReader(Open("license.txt"))) return reader.ReadToEnd(); }
         }
 
+        private static byte[] data;
+
+        /// <summary>
+        /// Copied out of the assembly once; later reads give the same array.
+        /// </summary>
         internal static byte[] Data
         {
             get
             {
+                if (data != null) return data;
                 using (Stream stream = Open("Data.zip"))
                 using (MemoryStream memory = new MemoryStream())
                 {
                     stream.CopyTo(memory);
-                    return memory.ToArray();
+                    return data = memory.ToArray();
                 }
             }
         }
