@@ -2,7 +2,7 @@
 # Installs what the build, the tests and the programs need (Debian packages). Run as root; safe to run again.
 set -euo pipefail
 export DEBIAN_FRONTEND=noninteractive
-pkgs="mono-complete libgdiplus xvfb xauth xdotool imagemagick libgtk-3-0 fonts-dejavu-core python3 libpython3.11 tesseract-ocr tesseract-ocr-eng tesseract-ocr-rus"
+pkgs="mono-complete libgdiplus xvfb xauth xdotool x11-utils nodejs imagemagick libgtk-3-0 fonts-dejavu-core python3 libpython3.11 tesseract-ocr tesseract-ocr-eng tesseract-ocr-rus"
 missing=$(for p in $pkgs; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq

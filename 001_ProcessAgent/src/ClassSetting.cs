@@ -13,8 +13,6 @@ namespace ProcessAgent
     {
         public string OrkestrServer { get; set; } = "";
         public string OrkestrRobotId { get; set; } = "";
-        public string AutoDeleteLogsDays { get; set; } = "";
-        public string LogoutUnattendedNotJob { get; set; } = "";
 
         /// <summary>
         /// The user's roaming folder found through the profile list, as the installer finds it;
@@ -41,8 +39,6 @@ namespace ProcessAgent
                 var ini = new FileIniDataParser().ReadFile(FileRobotSetting, Encoding.Default);
                 OrkestrServer = ClassSystem.FromBase64(ini["Main"]["OrkestrServer"] ?? "");
                 OrkestrRobotId = ClassSystem.FromBase64(ini["Main"]["OrkestrRobotId"] ?? "");
-                AutoDeleteLogsDays = ini["Main"]["AutoDeleteLogsDays"] ?? "";
-                LogoutUnattendedNotJob = ini["Main"]["LogoutUnattendedNotJob"] ?? "";
             }
             catch (Exception ex)
             {

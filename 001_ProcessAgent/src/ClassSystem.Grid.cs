@@ -140,7 +140,7 @@ namespace ProcessAgent
             bool added = false;
             foreach (DataRow row in page.Rows)
             {
-                if (!known.Add(Key(row))) continue;
+                if (known.Contains(Key(row))) continue;
                 var copy = result.NewRow();
                 for (int i = 0; i < page.Columns.Count; i++) copy[i] = row[i];
                 result.Rows.Add(copy);

@@ -32,9 +32,9 @@ namespace ProcessAgent
         }
     }
 
-    /// <summary>A hint for the user while a tool waits: written to the console the agent runs in.</summary>
+    /// <summary>A hint for the user while a tool waits: written to the console's error stream, apart from the tool's output.</summary>
     internal class TextOverlay
     {
-        internal void Show(string text, bool persistent) => Console.WriteLine(text);
+        internal void Show(string text, bool persistent) => Console.Error.WriteLine(text);
     }
 }

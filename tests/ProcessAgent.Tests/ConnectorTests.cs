@@ -20,7 +20,7 @@ namespace ProcessAgent.Tests
         private static void WriteRobotSetting(string server, string robot)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(ClassSetting.FileRobotSetting));
-            File.WriteAllText(ClassSetting.FileRobotSetting, $"[Main]\nOrkestrServer = {Base64(server)}\nOrkestrRobotId = {Base64(robot)}\nAutoDeleteLogsDays = 7\n");
+            File.WriteAllText(ClassSetting.FileRobotSetting, $"[Main]\nOrkestrServer = {Base64(server)}\nOrkestrRobotId = {Base64(robot)}\n");
         }
 
         [Fact]
@@ -58,7 +58,7 @@ namespace ProcessAgent.Tests
             WriteRobotSetting("https://orkestr.example:8443", "robot-guid");
             var setting = new ClassSetting();
             setting.LoadRobotSetting();
-            Assert.Equal(("https://orkestr.example:8443", "robot-guid", "7"), (setting.OrkestrServer, setting.OrkestrRobotId, setting.AutoDeleteLogsDays));
+            Assert.Equal(("https://orkestr.example:8443", "robot-guid"), (setting.OrkestrServer, setting.OrkestrRobotId));
 
             string profiles = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList");

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace ProcessAgent.Tests
 {
     /// <summary>
-    /// Test data: a window "CV Table" that shows a ruled table of text, two pages of it, and a
+    /// Test data: a window "CV Table" that shows a ruled table of text, two pages of it (the second shows a row twice), and a
     /// "Next" button that turns to the second page (and stays there).
     /// </summary>
     public class CvTableWindow : Form
@@ -12,7 +12,7 @@ namespace ProcessAgent.Tests
         internal static readonly string[][][] Pages =
         {
             new[] { new[] { "Name", "City", "Qty" }, new[] { "Alice", "Paris", "12" }, new[] { "Bob", "Rome", "7" }, new[] { "Carol", "Oslo", "30" } },
-            new[] { new[] { "Name", "City", "Qty" }, new[] { "Dave", "Lima", "5" }, new[] { "Erin", "Riga", "44" }, new[] { "Frank", "Bern", "9" } },
+            new[] { new[] { "Name", "City", "Qty" }, new[] { "Dave", "Lima", "5" }, new[] { "Erin", "Riga", "44" }, new[] { "Dave", "Lima", "5" } },
         };
         internal const int CellWidth = 130, CellHeight = 36;
         private int page;

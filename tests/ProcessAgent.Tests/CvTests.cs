@@ -70,7 +70,7 @@ namespace ProcessAgent.Tests
         {
             var (code, output) = Run("-capture " + property, () => Click(screenPoint.X, screenPoint.Y));
             Assert.Equal(0, code);
-            return JsonConvert.DeserializeObject<BaseUIBlock>(output.Substring(output.IndexOf('{')));
+            return JsonConvert.DeserializeObject<BaseUIBlock>(output);
         }
 
         private static string[] Expected => CvTableWindow.Pages[0].Concat(CvTableWindow.Pages[1].Skip(1)).Select(r => string.Join("\t", r)).ToArray();
@@ -164,9 +164,9 @@ namespace ProcessAgent.Tests
             page.Rows.Add("h1", "h2"); page.Rows.Add("a", "");
             Assert.False(ClassSystem.MergeDataTables(ref result, page));
             Assert.True(ClassSystem.MergeDataTables(ref result, page));
-            page.Rows.Add("b", "");
+            page.Rows.Add("b", ""); page.Rows.Add("b", "");
             Assert.False(ClassSystem.MergeDataTables(ref result, page));
-            Assert.Equal(3, result.Rows.Count);
+            Assert.Equal(4, result.Rows.Count);
             Assert.True(ClassSystem.IsEmptyColumn(result, 1) == false);
             page.Rows[0][1] = "";
             Assert.True(ClassSystem.IsEmptyColumn(page, 1));

@@ -123,6 +123,12 @@ namespace RallaVex.Tests
             Assert.True(File.Exists(Path.Combine(path, "Robot", "ProcessAgent.ico")));
             string uninstallKey = @"software\microsoft\windows\currentversion\uninstall\" + Const.UninstallGuid;
             Assert.Equal("\"" + Path.Combine(path, "RallaVex.exe") + "\" /uninstall", RegistryValue(home, uninstallKey, "UninstallString"));
+            // The installed agent's table detector keeps its execute bit: it starts and asks for its arguments.
+            using (var detector = Process.Start(new ProcessStartInfo(Path.Combine(path, "Robot", "TableDetectorCV", "TableDetector")) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                Assert.True(detector.WaitForExit(30000));
+                Assert.Equal(2, detector.ExitCode);
+            }
 
             Run(Path.Combine(path, "RallaVex.exe"), "/silent /uninstall", home);
             Assert.False(File.Exists(Path.Combine(path, "Robot", "ProcessAgent.ico")));
@@ -137,10 +143,16 @@ namespace RallaVex.Tests
 
             Run(typeof(Program).Assembly.Location, "/silent /all /unattended", home);
             Assert.Contains("-startunattended", File.ReadAllText(task));
-            Assert.True(File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Const.MainPath, "Robot", "ProcessAgent.ico")));
+            string robot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Const.MainPath, "Robot");
+            Assert.True(File.Exists(Path.Combine(robot, "ProcessAgent.ico")));
+            Assert.Equal(("False", "False"), (RegistryValue(home, @"SOFTWARE\RallaVex", "LastIsCurrentUser"), RegistryValue(home, @"SOFTWARE\RallaVex", "LastIsAttended")));
+            File.WriteAllText(Path.Combine(robot, "license.dat"), "licence");
 
-            Run(typeof(Program).Assembly.Location, "/silent /uninstall /all", home);
+            // The uninstall takes the recorded scope: the all-users task goes and the licence file stays.
+            Run(typeof(Program).Assembly.Location, "/silent /uninstall", home);
             Assert.False(File.Exists(task));
+            Assert.Equal("licence", File.ReadAllText(Path.Combine(robot, "license.dat")));
+            File.Delete(Path.Combine(robot, "license.dat"));
         }
     }
 }

@@ -105,8 +105,6 @@ namespace RallaVex.Tests
             stored.Initialize();
             Assert.Equal("14", stored.AutoDeleteLogsDays);
             Assert.Equal("90", stored.LogoutUnattendedNotJob);
-            Assert.True(stored.OpenPortVNCServer);
-            Assert.False(stored.OpenPortRemoteDebug);
         }
     }
 }

@@ -57,9 +57,6 @@ namespace Sherpa.RemoteDebug
 
         public TimeSpan Period { get; set; } = TimeSpan.FromSeconds(30);
 
-        /// <summary>The server's answer to the last heartbeat; null before one succeeds.</summary>
-        public Dictionary<string, object> LastAnswer { get; private set; }
-
         public int Run(CancellationToken token)
         {
             if (!verifyLicense(fileRobot))
@@ -72,7 +69,7 @@ namespace Sherpa.RemoteDebug
                 {
                     try
                     {
-                        LastAnswer = heartbeat(status);
+                        heartbeat(status);
                         status = StatusWaiting;
                     }
                     catch (Exception ex)

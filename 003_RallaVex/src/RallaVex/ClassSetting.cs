@@ -62,8 +62,6 @@ namespace RallaVex
                 // corrupt stored credential loads as blank instead of throwing.
                 Proxy_Username = ClassSystem.FromBase64(cRegistrySetting["Proxy_Username"]);
                 Proxy_Password = ClassSystem.FromBase64(cRegistrySetting["Proxy_Password"]);
-                OpenPortRemoteDebug = ClassSystem.ToBoolean(cRegistrySetting["OpenPortRemoteDebug"]);
-                OpenPortVNCServer = ClassSystem.ToBoolean(cRegistrySetting["OpenPortVNCServer"]);
             }
             catch { }         
         }       
@@ -90,8 +88,6 @@ namespace RallaVex
                 // as "dXNlcg==". Key names must match LoadSetting.
                 cRegistrySetting["Proxy_Username"] = ClassSystem.ToBase64(Proxy_Username);
                 cRegistrySetting["Proxy_Password"] = ClassSystem.ToBase64(Proxy_Password);
-                cRegistrySetting["OpenPortRemoteDebug"] = OpenPortRemoteDebug.ToString();
-                cRegistrySetting["OpenPortVNCServer"] = OpenPortVNCServer.ToString();
             }
             catch { }                  
         }
@@ -110,6 +106,9 @@ namespace RallaVex
         public string Proxy_Authentication { get; set; } = "False";
         public string Proxy_Username { get; set; } = "";
         public string Proxy_Password { get; set; } = "";
+        /// <summary>
+        /// These two flags are neither loaded nor saved here.
+        /// </summary>
         public bool OpenPortRemoteDebug { get; set; } = false;
         public bool OpenPortVNCServer { get; set; } = false;
     }

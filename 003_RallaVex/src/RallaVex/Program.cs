@@ -37,6 +37,9 @@ namespace RallaVex
                 else
                 {
                     cWork.CurrentState = ClassWork.StateEnum.SilentInstall;
+                    // Recorded as the main screen records them, so that a later uninstall takes the same scope.
+                    cWork.SetLastIsAttended(cWork.IsAttended);
+                    cWork.SetLastIsCurrentUser(cWork.IsCurrentUser);
                     cWork.StartInstall(null).Wait();
                 }
                 return;
