@@ -223,26 +223,29 @@ namespace MaxBotApiStandIn
                         var chat = query.ContainsKey("user_id") ? Dialog(Id(query["user_id"])) : Chat(Id(query["chat_id"]));
                         return Json(new JsonObject { ["message"] = NewMessage(Bot, chat, body).DeepClone() });
                     }
-                case "PUT messages":
-                    {
-                        var message = MessageById(query["message_id"]);
-                        if (body["text"] != null) message["body"]["text"] = (string)body["text"];
-                        if (body["attachments"] != null) message["body"]["attachments"] = body["attachments"].DeepClone();
-                        return Success();
-                    }
+                case "PUT messages": Edit(MessageById(query["message_id"]), body); return Success();
                 case "DELETE messages": messages.Remove(MessageById(query["message_id"])); return Success();
                 case "POST answers":
                     {
-                        if (!updates.Any(u => (string)u["callback"]?["callback_id"] == (string)query["callback_id"])) throw new KeyNotFoundException("Callback not found");
+                        var pressed = updates.FirstOrDefault(u => (string)u["callback"]?["callback_id"] == (string)query["callback_id"]) ?? throw new KeyNotFoundException("Callback not found");
+                        // The answer's message replaces the pressed message's body, as PUT messages does.
+                        if (body["message"] is JsonObject answer) Edit(MessageById((string)pressed["message"]["body"]["mid"]), answer);
                         return Success();
                     }
             }
             if (parts.Length == 2 && parts[0] == "videos")
             {
                 if (!files.TryGetValue(parts[1], out var video)) throw new KeyNotFoundException("Video not found");
-                return Json(new JsonObject { ["token"] = parts[1], ["urls"] = new JsonObject { ["mp4_720"] = $"{Address}/files/{parts[1]}" }, ["width"] = 1280, ["height"] = 720, ["duration"] = 1, ["thumbnail"] = new JsonObject { ["photo_id"] = 0, ["url"] = $"{Address}/files/{parts[1]}" } });
+                return Json(new JsonObject { ["token"] = parts[1], ["urls"] = new JsonObject { ["mp4_720"] = $"{Address}/files/{parts[1]}" }, ["thumbnail"] = new JsonObject { ["photo_id"] = 0, ["url"] = $"{Address}/files/{parts[1]}" } });
             }
             return Error(404, "not.found", "Path not found");
+        }
+
+        /// <summary>A new body's text and attachments replace the message's, where it gives them.</summary>
+        private static void Edit(JsonObject message, JsonObject body)
+        {
+            if (body["text"] != null) message["body"]["text"] = (string)body["text"];
+            if (body["attachments"] != null) message["body"]["attachments"] = body["attachments"].DeepClone();
         }
 
         private List<JsonObject> Members(string chatId) => members.TryGetValue((long)Chat(Id(chatId))["chat_id"], out var list) ? list : throw new KeyNotFoundException("Chat not found");
@@ -329,7 +332,7 @@ namespace MaxBotApiStandIn
         {
             var server = Start(args.Length > 0 ? int.Parse(args[0]) : 8082, args.Length > 1 ? args[1] : "max-test-token");
             Console.WriteLine($"Max Bot API stand-in on {server.Address}; Ctrl+C stops it.");
-            Thread.Sleep(Timeout.Infinite);
+            server.app.WaitForShutdown();
         }
     }
 }

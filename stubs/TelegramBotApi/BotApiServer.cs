@@ -3,7 +3,7 @@
 // calls (getMe, deleteWebhook, getUpdates with long poll, close, getChat, sendMessage,
 // editMessageText, editMessageCaption, sendContact, sendDocument, sendPhoto, sendVoice, sendVideo,
 // getFile, file download) in the Bot API's JSON. A try or test posts what users do:
-//   POST /stand-in/message  {"chat_id":1001,"username":"alice","text":"hi"}  (optional "file_name" + "content" in Base64 sends a document)
+//   POST /stand-in/message  {"chat_id":1001,"username":"alice","text":"hi"}  (optional "file_name" + "content" in Base64 sends a document, the text its caption)
 //   POST /stand-in/callback {"chat_id":1001,"username":"alice","message_id":5,"data":"yes"}
 //   GET  /stand-in/sent     every message the bot sent, as stored
 // Run: dotnet TelegramBotApi.dll [port] [token]; the default is 8081 and "123456:TEST".
@@ -212,7 +212,7 @@ namespace TelegramBotApi
                 long id = (long)body["chat_id"];
                 var chat = chats[id] = new JsonObject { ["id"] = id, ["type"] = "private", ["username"] = (string)body["username"], ["first_name"] = (string)body["username"] };
                 var message = NewMessage(chat, User(body));
-                if (body["text"] != null) message["text"] = (string)body["text"];
+                if (body["text"] != null) message[body["file_name"] != null ? "caption" : "text"] = (string)body["text"];
                 if (body["file_name"] != null) AttachFile(message, "document", (string)body["file_name"], Convert.FromBase64String((string)body["content"]));
                 received.Add(message);
                 updates.Add(new JsonObject { ["update_id"] = nextUpdateId++, ["message"] = message.DeepClone() });
@@ -260,7 +260,7 @@ namespace TelegramBotApi
         {
             var server = Start(args.Length > 0 ? int.Parse(args[0]) : 8081, args.Length > 1 ? args[1] : "123456:TEST");
             Console.WriteLine($"Bot API stand-in on {server.Address}; Ctrl+C stops it.");
-            Thread.Sleep(Timeout.Infinite);
+            server.app.WaitForShutdown();
         }
     }
 }

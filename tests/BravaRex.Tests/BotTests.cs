@@ -97,10 +97,13 @@ namespace BravaRex.Tests
             var press = Receive(bot);
             Assert.Equal((true, "y", buttons.Id), (press.IsCallback, press.CallbackData, press.Id));
 
-            Assert.True(bot.SendText("@nobody", "", "lost").IsError);
-            var unknown = bot.SendText("4242", "", "lost");
-            Assert.True(unknown.IsError);
-            Assert.Contains("chat not found", unknown.ErrorMessage);
+            // A name or id that the bot does not know reaches the server, which knows no such chat.
+            foreach (string nobody in new[] { "@nobody", "4242" })
+            {
+                var unknown = bot.SendText(nobody, "", "lost");
+                Assert.True(unknown.IsError);
+                Assert.Contains("chat not found", unknown.ErrorMessage);
+            }
             bot.CloseConnection();
         }
 
@@ -108,9 +111,9 @@ namespace BravaRex.Tests
         public void ReceivedFilesDownloadAndKnownChatsStayOnDisk()
         {
             var bot = Connect();
-            Post("/stand-in/message", new { chat_id = 2002, username = "bob", file_name = "report.txt", content = Convert.ToBase64String(Encoding.UTF8.GetBytes("report body")) });
+            Post("/stand-in/message", new { chat_id = 2002, username = "bob", text = "see attached", file_name = "report.txt", content = Convert.ToBase64String(Encoding.UTF8.GetBytes("report body")) });
             var message = Receive(bot);
-            Assert.Equal(("report.txt", true), (message.FileName, message.IsFile));
+            Assert.Equal(("report.txt", true, "see attached"), (message.FileName, message.IsFile, message.Raw.Caption));
             string target = Path.Combine(Path.GetTempPath(), "bot-download", "report.txt");
             Assert.False(bot.DownloadFile(message, target).IsError);
             Assert.Equal("report body", File.ReadAllText(target));

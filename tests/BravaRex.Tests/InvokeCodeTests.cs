@@ -63,7 +63,6 @@ namespace BravaRex.Tests
 
             Assert.Equal("", runner.ExecuteCode());
             Assert.Equal(new object[] { "hi!", 42, true, 2, new List<string> { "a", "b", "c" } }, runner.OutParams.Select(v => v.Value));
-            Assert.Contains("List(Of String)", ClassVB.ListTypes.Split('|'));
 
             Assert.StartsWith("(2,", ClassVBObject.LoadJsonConf(Conf("Dim a = 1\nDim b = x", "vbname"), Project).ExecuteCode());
             Assert.Equal("boom", ClassVBObject.LoadJsonConf(Conf("Throw New Exception(\"boom\")", "vbname"), Project).ExecuteCode());

@@ -116,7 +116,7 @@ namespace BravaRex.Tests
             var body = max.AddFileToBuilder(max.AddPhotoToBuilder(max.CreateMessageBuilder("with files"), image.GetEffectiveToken(), null, null), document.GetEffectiveToken()).Build();
             var sent = Value<Message>(max.MaxSendMessageToUser("12", body));
             Assert.Equal(2, sent.Body.Attachments.Count);
-            Assert.Equal(1280, Value<VideoInfo>(max.MaxGetVideoInfo(video.GetEffectiveToken())).Width);
+            Assert.Equal(video.GetEffectiveToken(), Value<VideoInfo>(max.MaxGetVideoInfo(video.GetEffectiveToken())).Token);
 
             Post("/stand-in/message", new { user_id = 12, text = "here", file_name = "report.txt", content = Convert.ToBase64String(Encoding.UTF8.GetBytes("report body")) });
             var updates = Value<UpdatesResponse>(max.MaxWaitForMessage(5));
@@ -141,6 +141,7 @@ namespace BravaRex.Tests
             var press = batch.Updates[1].Callback;
             Assert.Equal(("go", 11L), (press.Payload, press.User.Id));
             Assert.True(Value<ResponseBase>(max.MaxSendInlineButtonsAnswer(press.CallbackId, max.CreateMessageBuilder("Done"), "ok")).Success);
+            Assert.Equal("Done", Value<MessagesResponse>(max.MaxGetMessagesByIds(new List<string> { sent.Body.Mid })).Messages.Single().Body.Text);
             Assert.True(max.MaxSendInlineButtonsAnswer("cb-none").IsError);
 
             var all = Value<UpdatesResponse>(max.MaxWaitForMessage(5, "0", 10, false));

@@ -98,7 +98,7 @@ namespace BravaRex
                 }
 
                 // AbsolutePath is percent-escaped; decoding turns "%20" back into a space.
-                Result.Value = HttpUtility.UrlDecode(f[0].Path.AbsolutePath);
+                Result.Value = Uri.UnescapeDataString(f[0].Path.AbsolutePath);
             }
             catch
             {

@@ -82,6 +82,7 @@ namespace BravaRex
             AcceptButton = button2;
             CancelButton = button3;
             MessageImage = ImageHelper.LoadFromResource("avares://BravaRex/Assets/info.png");
+            OnPropertyChanged(nameof(MessageImage));
 
             text_input.Text = defaultValue;
             text_input.KeyUp += Text_input_KeyUp;

@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using System.Web;
+using System;
 
 namespace BravaRex
 {
@@ -77,7 +77,7 @@ namespace BravaRex
                 }
                 else
                 {
-                    Result.Value = HttpUtility.UrlDecode(files[0].Path.AbsolutePath);
+                    Result.Value = Uri.UnescapeDataString(files[0].Path.AbsolutePath);
                 }
             }
             catch (Exception ex)

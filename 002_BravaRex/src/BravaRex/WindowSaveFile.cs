@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using System.Web;
+using System;
 
 namespace BravaRex
 {
@@ -81,7 +81,7 @@ namespace BravaRex
                 }
                 else
                 {
-                    string path = HttpUtility.UrlDecode(file.Path.AbsolutePath);
+                    string path = Uri.UnescapeDataString(file.Path.AbsolutePath);
                     if (!string.IsNullOrEmpty(DefaultExt) && !Path.HasExtension(path)) path += "." + DefaultExt.TrimStart('.');
                     Result.Value = path;
                 }

@@ -189,28 +189,6 @@ namespace InvokeCode
                 }
             }
         }
-        internal string Serialize()
-        {
-            return System.Web.HttpUtility.HtmlEncode(JsonConvert.SerializeObject(this));
-        }
-        internal static JsonVB Deserialize(string value)
-        {
-            JsonVB jObj = new JsonVB();
-            try
-            {
-                value = System.Web.HttpUtility.HtmlDecode(value);
-                jObj = JsonConvert.DeserializeObject<JsonVB>(value);
-                if (jObj == null)
-                {
-                    jObj = new JsonVB();
-                }
-            }
-            catch
-            {
-            }
-            jObj.Initialize();
-            return jObj;
-        }
 
         [JsonProperty("code")]
         public string Code { get; set; } = "";
@@ -227,16 +205,6 @@ namespace InvokeCode
         public string Direction { get; set; } = "In";
         [JsonIgnore]
         public object Value { get; set; }
-        internal VBVariable Copy()
-        {
-            return new VBVariable()
-            {
-                PSName = this.PSName,
-                VBName = this.VBName,
-                Direction = this.Direction,
-                Type = this.Type,
-            };
-        }
     }
     public class JsonJavaScript
     {

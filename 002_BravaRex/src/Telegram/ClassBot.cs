@@ -274,9 +274,8 @@ namespace Telegram
                     return new Bot.Types.ChatId(chat.Id);
                 }
             }
-            // An unknown name is passed on as a string chat id. Note that it is already stripped
-            // of "@" and lowercased at this point.
-            return chatid2username;
+            // An unknown name is passed on as a username chat id: "@" and the lowercased name.
+            return "@" + chatid2username;
         }
 
 
