@@ -130,8 +130,9 @@ namespace ProcessAgent
             table.Rows.Cast<DataRow>().All(r => string.IsNullOrWhiteSpace(Convert.ToString(r[column])));
 
         /// <summary>
-        /// Adds the page's rows that the result does not hold yet (and any new columns); true when
-        /// the page adds nothing, meaning paging has reached its end.
+        /// Adds the page's rows that the result did not hold before this page (and any new columns),
+        /// so a row repeated on the page stays; true when the page adds nothing, meaning paging has
+        /// reached its end.
         /// </summary>
         internal static bool MergeDataTables(ref DataTable result, DataTable page)
         {
