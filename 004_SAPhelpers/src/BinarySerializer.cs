@@ -1,6 +1,9 @@
 using SimpleLogger;
 using System;
+using System.Data;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace SAPhelpers
@@ -18,7 +21,7 @@ namespace SAPhelpers
                     ms.Write(inputBytes, 0, inputBytes.Length);
                     ms.Position = 0;
 
-                    BinaryFormatter bf = new BinaryFormatter();
+                    BinaryFormatter bf = new BinaryFormatter { Binder = new TableBinder() };
                     outputObject = bf.Deserialize(ms);
                 }
             }
@@ -42,8 +45,23 @@ namespace SAPhelpers
             }
             catch
             {
+                throw;
             }
             return result;
+        }
+
+        /// <summary>
+        /// Lets through only the types that a serialized DataTable holds, so input can make no
+        /// other object; any other type fails the deserialization.
+        /// </summary>
+        private class TableBinder : SerializationBinder
+        {
+            private static readonly Type[] allowed = { typeof(DataTable), typeof(Version), typeof(SerializationFormat) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                return allowed.FirstOrDefault(t => t.FullName == typeName) ?? throw new SerializationException("Type not allowed: " + typeName);
+            }
         }
     }
 }

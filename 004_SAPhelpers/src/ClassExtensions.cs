@@ -72,12 +72,12 @@ namespace SAPhelpers
             // Post-wait: cap at 10 s regardless of caller's timeout - Busy usually clears quickly.
             Int32 postWaitMax = 10000;
 
-            // Outer (final) timeout = exec timeout + 3 s.
-            // It must always be > execTimeoutMs so the outer wait never preempts the inner one.
+            // Outer (final) timeout = pre-wait + exec timeout + 3 s.
+            // It must always be > preWaitMax + execTimeoutMs so the outer wait never preempts the inner ones.
             // Extra +3 000 ms grace: the slept time inside the delegate can slightly
             // overshoot execTimeoutMs (each sleep is 100 ms and the check happens after),
             // so waiting exactly execTimeoutMs on resultReady could lose the race.
-            Int32 outerTimeoutMs = execTimeoutMs + 3000;
+            Int32 outerTimeoutMs = preWaitMax + execTimeoutMs + 3000;
 
             // The worker runs as STA so the COM calls are made from a single-threaded apartment;
             // it is a background thread so a hung call does not keep the process alive after the

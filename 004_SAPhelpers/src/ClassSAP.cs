@@ -140,7 +140,7 @@ namespace SAPhelpers
                 // The password is masked by replacing its exact escaped argument text; the line is
                 // then Base64-encoded before logging.
                 Logger.Log("strParam: " + strParam.Replace("-password=\"" + passwordArg + "\"", "-password=\"***\"").ToBase64());
-                Process.Start(pathExe, strParam);
+                Process.Start(pathExe, strParam)?.Dispose();
                 // timeout is given in seconds; polls are 3 s apart, so timeout 10 gives four
                 // polls, about 12 s at most.
                 timeout *= 1000;

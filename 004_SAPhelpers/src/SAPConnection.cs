@@ -37,6 +37,8 @@ namespace SAPhelpers
 
         const int chldElsGlubina = 8;
 
+        private readonly object searchLock = new object();
+
         public bool GetSession(int index)
         {
             int i;
@@ -143,7 +145,7 @@ namespace SAPhelpers
 
             Dictionary<string, string> params_el_id = GetParamsElementId(block.ElementId, out string elementId, actual_params);
 
-            if (params_el_id != null) block.ElementId = elementId;
+            if (params_el_id == null) elementId = block.ElementId;
 
             try
             {
@@ -155,7 +157,9 @@ namespace SAPhelpers
                 Stopwatch stopwatch = Stopwatch.StartNew();
                 while (true)
                 {
-                    Task waitTask = Task.Run(() => sapElement = GetSAPElement(block.ElementId));
+                    // A search abandoned by an earlier timeout may still be running; the lock
+                    // keeps it and this one from changing Session and Window at the same time.
+                    Task waitTask = Task.Run(() => { lock (searchLock) sapElement = GetSAPElement(elementId); });
                     bool waitIsCompleted = false;
                     while (!waitIsCompleted)
                     {

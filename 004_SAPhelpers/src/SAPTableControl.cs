@@ -208,6 +208,7 @@ namespace SAPhelpers
             int num = RowCount();
             int visibleRowCount = tableComponent.VisibleRowCount;
             string id = tableComponent.Id;
+            bool isBase = tableComponent == Base;
             foreach (int num2 in rowIndices)
             {
                 // Scrolling moves the requested row to the top of the window. For example, with
@@ -217,9 +218,10 @@ namespace SAPhelpers
                 {
                     tableComponent.VerticalScrollbar.Position = num2;
                     // After a scroll the old table reference no longer reflects the new window.
-                    // The control is looked up again by id, and the pause gives the GUI time to
-                    // redraw.
+                    // The control is looked up again by id, for Base too when it is this table,
+                    // and the pause gives the GUI time to redraw.
                     tableComponent = ResetTblCntrol(id);
+                    if (isBase) Base = tableComponent;
                     Thread.Sleep(100);
                 }
 
@@ -414,6 +416,9 @@ namespace SAPhelpers
                     // new page. The half-second pause gives the page time to load.
                     Base = ResetTblCntrol(id);
                     Thread.Sleep(500);
+                    // The scrollbar may clamp the last scroll, so the window can start above row
+                    // j; num6 is row j's offset in the window.
+                    int num6 = j - Base.VerticalScrollbar.Position;
                     int num5 = Math.Min(num3, num2 - j);
                     for (int k = 0; k < num5; k++)
                     {
@@ -421,9 +426,9 @@ namespace SAPhelpers
                         bool flag = true;
                         for (int l = 0; l < num; l++)
                         {
-                            // k is relative to the current page, because GetCell addresses visible
-                            // rows only.
-                            TryGetCellValue(l, k, out var value2);
+                            // num6 + k is relative to the visible window, because GetCell
+                            // addresses visible rows only.
+                            TryGetCellValue(l, num6 + k, out var value2);
                             array[l] = value2 ?? string.Empty;
                             if (!string.IsNullOrWhiteSpace(value2))
                             {

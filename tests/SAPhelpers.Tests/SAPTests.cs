@@ -80,12 +80,14 @@ namespace SAPhelpers.Tests
         [Fact]
         public void BlocksFindElementsByIdFiltersAndWildcards()
         {
-            SapGuiFixture.Publish();
+            var gui = SapGuiFixture.Publish();
             var connection = SapGuiFixture.Connect();
 
             Assert.Equal("Material 3", Run(connection, "/app/con[0]/ses[*]/wnd[0]/usr/tblMATERIALS", "GetCellValue", 1, 3).Value);
             Assert.Equal("M-*", Run(connection, "wnd[0]/usr/txtMATNR", "GetText").Value);
-            Assert.Equal("Material 7", Run(connection, SapGuiFixture.Table + "|text=*7|name=Desc*", "GetText").Value);
+            var filtered = new SAPBlock { ElementId = SapGuiFixture.Table + "|text=*7|name=Desc*", Action = "GetText", WaitTime = 20 };
+            Assert.Equal("Material 7", connection.InvokeBlock(filtered).Value);
+            Assert.Equal("Material 7", connection.InvokeBlock(filtered).Value);
             Assert.Equal("M-4", Run(connection, SapGuiFixture.Table + "|id=*txtMaterial[0,4]", "GetText").Value);
             Assert.False(Run(connection, SapGuiFixture.Table + "|Row|3", "Select").IsError);
             Assert.Equal(true, Run(connection, SapGuiFixture.Table + "|Row|3", "State").Value);
@@ -96,12 +98,20 @@ namespace SAPhelpers.Tests
             var unknown = Run(connection, SapGuiFixture.Table, "Explode");
             Assert.True(unknown.IsError);
             Assert.Equal("Method 'Explode' not found.", unknown.Value);
+
+            // A session busy for longer than the block's wait: the action waits for it, then runs.
+            var session = (SAPFEWSELib.GuiSession)gui.FindById("/app/con[0]/ses[0]");
+            session.Busy = true;
+            System.Threading.Tasks.Task.Delay(4500).ContinueWith(t => session.Busy = false);
+            var typed = connection.InvokeBlock(new SAPBlock { ElementId = "wnd[0]/usr/txtMATNR", Action = "SetText", Parameters = new object[] { "M-1" }, WaitTime = 1 });
+            Assert.False(typed.IsError, $"{typed.Value}");
+            Assert.Equal("M-1", Run(connection, "wnd[0]/usr/txtMATNR", "GetText").Value);
         }
 
         [Fact]
         public void ExportReadsEveryPageWithoutRepeatsAndImportWritesItBack()
         {
-            SapGuiFixture.Publish();
+            var gui = SapGuiFixture.Publish();
             var connection = SapGuiFixture.Connect();
 
             var export = Run(connection, SapGuiFixture.Table, "ExportTable");
@@ -112,6 +122,13 @@ namespace SAPhelpers.Tests
 
             Assert.False(Run(connection, SapGuiFixture.Target, "ImportTable", export.Value).IsError);
             Assert.Equal("M-19", Run(connection, SapGuiFixture.Target, "GetCellValue", 0, 19).Value);
+
+            // A scrollbar that stops at the last full page: the last page starts above its first new row.
+            var window = (SAPFEWSELib.GuiFrameWindow)gui.FindById("/app/con[0]/ses[0]/wnd[0]");
+            var lines = Enumerable.Range(0, 25).Select(i => new[] { "L-" + i }).ToList();
+            window.AddTable("usr", "tblLINES", new[] { "Line" }, lines, 10, 10, 600).VerticalScrollbar.Maximum = 15;
+            var clamped = (DataTable)BinarySerializer.Deserialize((string)Run(connection, "wnd[0]/usr/tblLINES", "ExportTable").Value);
+            Assert.Equal(lines.Select(l => l[0]), clamped.Rows.Cast<DataRow>().Select(r => (string)r[0]));
         }
 
         [Fact]
@@ -161,6 +178,8 @@ namespace SAPhelpers.Tests
             var copy = (DataTable)BinarySerializer.Deserialize(BinarySerializer.Serialize(data));
             Assert.Equal("x", copy.GetCellValue(2, 1));
             Assert.Null(BinarySerializer.Deserialize("not base64"));
+            Assert.Null(BinarySerializer.Deserialize(BinarySerializer.Serialize(new List<string> { "x" })));
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => BinarySerializer.Serialize(this));
 
             dynamic xml = DynamicXml.Parse("<r xmlns='urn:x'><item id='1'>a</item><item>b</item><one k='v'><c>d</c></one></r>");
             Assert.Equal(new List<dynamic> { "a", "b" }, (List<dynamic>)xml.item);
