@@ -257,6 +257,8 @@ namespace ProcessAgent.ClassTools
 
                     if (firstItem == null)
                     {
+                        lastImage?.Dispose();
+                        currentImage.Dispose();
                         block.Result = PSResult.InternalError("Computer Vision processing error. The initial block was not found");
                         return;
                     }
@@ -478,6 +480,8 @@ namespace ProcessAgent.ClassTools
                         if (errorCount > 0)
                             continue;
 
+                        lastImage?.Dispose();
+                        currentImage.Dispose();
                         block.Result = PSResult.InternalError("Text recognition error by the current module");
                         return;
                     }
@@ -728,8 +732,9 @@ namespace ProcessAgent.ClassTools
 
                         // The table detector runs as a separate hidden process, given the image
                         // path and the JSON output path. A wait of up to 300 seconds that times
-                        // out, a nonzero exit code, or any exception fails the whole step.
-                        Process pr = Process.Start(processStartInfo);
+                        // out (the detector is then stopped), a nonzero exit code, or any
+                        // exception fails the whole step.
+                        using Process pr = Process.Start(processStartInfo);
 
                         if (pr.WaitForExit(300000) && pr.ExitCode == 0)
                         {
@@ -741,6 +746,7 @@ namespace ProcessAgent.ClassTools
                         }
                         else
                         {
+                            if (!pr.HasExited) pr.Kill();
                             block.Result = PSResult.InternalError("Table definition error");
                             return;
                         }
@@ -760,6 +766,8 @@ namespace ProcessAgent.ClassTools
                         if (errorCount > 0)
                             continue;
 
+                        lastImage?.Dispose();
+                        currentImage.Dispose();
                         block.Result = PSResult.InternalError("Text recognition error by the current module");
                         return;
                     }
