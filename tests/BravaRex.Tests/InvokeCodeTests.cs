@@ -64,6 +64,13 @@ namespace BravaRex.Tests
             Assert.Equal("", runner.ExecuteCode());
             Assert.Equal(new object[] { "hi!", 42, true, 2, new List<string> { "a", "b", "c" } }, runner.OutParams.Select(v => v.Value));
 
+            // JSON gives whole numbers as long; a comma decimal mark on a dot culture is still one.
+            var numbers = ClassVBObject.LoadJsonConf(Conf("o = i + f", "vbname", ("i", "Integer", "In"), ("f", "Single", "In"), ("o", "Single", "Out")), Project);
+            numbers.InParams[0].Value = 2L;
+            numbers.InParams[1].Value = "1,5";
+            Assert.Equal("", numbers.ExecuteCode());
+            Assert.Equal(3.5f, numbers.OutParams[0].Value);
+
             Assert.StartsWith("(2,", ClassVBObject.LoadJsonConf(Conf("Dim a = 1\nDim b = x", "vbname"), Project).ExecuteCode());
             Assert.Equal("boom", ClassVBObject.LoadJsonConf(Conf("Throw New Exception(\"boom\")", "vbname"), Project).ExecuteCode());
         }
@@ -81,6 +88,12 @@ namespace BravaRex.Tests
 
             Assert.Equal("", runner.ExecuteCode());
             Assert.Equal(new object[] { "hi!", 42, true, 2, new List<string> { "a", "b", "c" }, "hello hi\r\n" }, runner.OutParams.Select(v => v.Value));
+
+            // The editor indents the code by one tab.
+            var tabbed = ClassPythonObject.LoadJsonConf(Conf("\tx = f * 2\n\tfOut = x", "pythonname", ("f", "float", "In"), ("fOut", "float", "Out")), Project);
+            tabbed.InParams[0].Value = "1,5";
+            Assert.Equal("", tabbed.ExecuteCode());
+            Assert.Equal(3.0, Convert.ToDouble(tabbed.OutParams[0].Value));
 
             Assert.Contains("boom", ClassPythonObject.LoadJsonConf(Conf("raise Exception('boom')", "pythonname"), Project).ExecuteCode());
             Assert.Equal("invalid syntax (<string>, line 2)", ClassPythonObject.LoadJsonConf(Conf("y = 1\nx = = 1", "pythonname"), Project).ExecuteCode());
@@ -143,6 +156,12 @@ namespace BravaRex.Tests
             runner.InParams[1].Value = "yes";
             Assert.Equal("", runner.ExecuteCode());
             Assert.Equal(3, runner.OutParams[0].Value);
+
+            var numbers = ClassCSharpObject.LoadJsonConf(Conf("o = f + (float)d;", "csname", ("f", "float", "In"), ("d", "decimal", "In"), ("o", "float", "Out")), Project);
+            numbers.InParams[0].Value = "1,5";
+            numbers.InParams[1].Value = "2,25";
+            Assert.Equal("", numbers.ExecuteCode());
+            Assert.Equal(3.75f, numbers.OutParams[0].Value);
         }
     }
 }

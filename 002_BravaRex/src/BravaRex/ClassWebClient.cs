@@ -55,6 +55,7 @@ namespace BravaRex
                     // A server that replied with an error keeps its HTTP code, such as 404; a
                     // network failure with no response is reported as -1.
                     StatusCode = (Int32)((HttpWebResponse)ex.Response).StatusCode;
+                    ex.Response.Dispose();
                 }
                 else
                 {
@@ -97,6 +98,7 @@ namespace BravaRex
                 {
                     ErrorString = ((HttpWebResponse)ex.Response).StatusDescription;
                     StatusCode = (Int32)((HttpWebResponse)ex.Response).StatusCode;
+                    ex.Response.Dispose();
                 }
                 else
                 {

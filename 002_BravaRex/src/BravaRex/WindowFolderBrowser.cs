@@ -94,11 +94,10 @@ namespace BravaRex
                 {
                     Result.IsCancel = true;
                     Result.Value = "";
-                    Close();
                 }
-
-                // AbsolutePath is percent-escaped; decoding turns "%20" back into a space.
-                Result.Value = Uri.UnescapeDataString(f[0].Path.AbsolutePath);
+                else
+                    // AbsolutePath is percent-escaped; decoding turns "%20" back into a space.
+                    Result.Value = Uri.UnescapeDataString(f[0].Path.AbsolutePath);
             }
             catch
             {

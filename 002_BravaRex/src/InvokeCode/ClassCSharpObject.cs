@@ -441,8 +441,8 @@ namespace InvokeCode
         {
             try
             {
-                jsonConf = System.Web.HttpUtility.HtmlDecode(jsonConf);
-                string hash = ClassSystem.ToMD5(jsonConf).ToNamespace();
+                // LoadJsonConf decodes the text itself, so it gets the text as given.
+                string hash = ClassSystem.ToMD5(System.Web.HttpUtility.HtmlDecode(jsonConf)).ToNamespace();
 
                 string fileCompiledDll = System.IO.Path.Combine(pathProject, "Library", hash + ".lib");
 

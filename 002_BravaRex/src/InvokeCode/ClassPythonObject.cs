@@ -549,11 +549,15 @@ namespace InvokeCode
                 code.AppendLine($"   def start({string.Join(",", parameters)}):");
                 
                 //PARAMETROS DE SAIDA
+                // The global lines take the indentation that the user's first line gets below
+                // (the editor gives one tab), so that they and the code form one block.
+                string firstLine = pycode.TrimStart('\r', '\n').Replace("\t", "   ");
+                string bodyIndent = "      " + firstLine.Substring(0, firstLine.Length - firstLine.TrimStart(' ').Length);
                 foreach (var p in this.OutParams)
                 {
                     // Out variables are declared global so that scope.Get can find them in the
                     // module scope after start returns.
-                    code.AppendLine($"      global {p.PythonName}");
+                    code.AppendLine($"{bodyIndent}global {p.PythonName}");
                 }
                 
                 // The class line, the def line and the global lines come before the user code.

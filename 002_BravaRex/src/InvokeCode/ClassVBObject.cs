@@ -345,7 +345,8 @@ namespace InvokeCode
         }
 
         /// <summary>
-        /// Any type not matched here keeps its raw Value and is reported as success.
+        /// Both the C# and the VB type names are matched. Any type not matched here keeps its raw
+        /// Value and is reported as success.
         /// </summary>
         bool GetTypedValue(VBVariable v, out object outobj)
         {
@@ -364,7 +365,7 @@ namespace InvokeCode
                     else
                         return false;
                 }
-                else if (vtLower == "int")
+                else if (vtLower == "int" || vtLower == "integer")
                 {
                     if (ConverterTypedValue.ToInt32(v, out var objstring))
                     {
@@ -374,7 +375,7 @@ namespace InvokeCode
                     else
                         return false;
                 }
-                else if (vtLower == "bool")
+                else if (vtLower == "bool" || vtLower == "boolean")
                 {
                     if (ConverterTypedValue.ToBoolean(v, out var objstring))
                     {
@@ -384,7 +385,7 @@ namespace InvokeCode
                     else
                         return false;
                 }
-                else if (vtLower == "float")
+                else if (vtLower == "float" || vtLower == "single")
                 {
                     if (ConverterTypedValue.ToFloat(v, out var objstring))
                     {
@@ -424,7 +425,7 @@ namespace InvokeCode
                     else
                         return false;
                 }
-                else if (vtLower == "list<object>")
+                else if (vtLower == "list<object>" || vtLower == "list(of object)")
                 {
                     if (ConverterTypedValue.ToListObject(v, out var objstring))
                     {
@@ -434,7 +435,7 @@ namespace InvokeCode
                     else
                         return false;
                 }
-                else if (vtLower == "list<string>")
+                else if (vtLower == "list<string>" || vtLower == "list(of string)")
                 {
                     if (ConverterTypedValue.ToListString(v, out var objstring))
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 
 namespace InvokeCode
@@ -96,23 +97,24 @@ namespace InvokeCode
             try
             {
                 string value = $"{v.Value}";
-                // The first attempt uses the current culture. The two retries below swap the
-                // separator so text written with '.' or ',' as the decimal mark can still be read.
-                if (float.TryParse(value, out outvar))
+                // The first attempt uses the current culture, without group separators, so that
+                // a decimal mark is never read as one. The two retries below swap the separator
+                // so text written with '.' or ',' as the decimal mark can still be read.
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 // On a culture that uses a comma, "3.5" first fails and becomes "3,5", which then
                 // parses as 3.5.
                 value = value.Replace(".", ",");
-                if (float.TryParse(value, out outvar))
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 // This undoes the swap above, turning every comma into a dot. On a dot culture,
                 // "3,5" becomes "3.5" here.
                 value = value.Replace(",", ".");
-                if (float.TryParse(value, out outvar))
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
@@ -128,20 +130,19 @@ namespace InvokeCode
             try
             {
                 string sValue = $"{v.Value}";
-                // The order matters: the current culture is tried first. On a dot culture, "1,5"
-                // may already be accepted as a thousands group and give 15 before any swap is
-                // tried.
-                if (decimal.TryParse(sValue, out outvar))
+                // The order matters: the current culture is tried first. Group separators are
+                // not accepted, so on a dot culture "1,5" fails there and the swaps give 1.5.
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 sValue = sValue.Replace(".", ",");
-                if (decimal.TryParse(sValue, out outvar))
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 sValue = sValue.Replace(",", ".");
-                if (decimal.TryParse(sValue, out outvar))
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
@@ -301,17 +302,17 @@ namespace InvokeCode
             try
             {
                 string value = $"{v.Value}";
-                if (float.TryParse(value, out outvar))
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 value = value.Replace(".", ",");
-                if (float.TryParse(value, out outvar))
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 value = value.Replace(",", ".");
-                if (float.TryParse(value, out outvar))
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
@@ -328,17 +329,17 @@ namespace InvokeCode
             try
             {
                 string sValue = $"{v.Value}";
-                if (decimal.TryParse(sValue, out outvar))
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 sValue = sValue.Replace(".", ",");
-                if (decimal.TryParse(sValue, out outvar))
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 sValue = sValue.Replace(",", ".");
-                if (decimal.TryParse(sValue, out outvar))
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
@@ -493,17 +494,17 @@ namespace InvokeCode
             try
             {
                 string value = $"{v.Value}";
-                if (float.TryParse(value, out outvar))
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 value = value.Replace(".", ",");
-                if (float.TryParse(value, out outvar))
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 value = value.Replace(",", ".");
-                if (float.TryParse(value, out outvar))
+                if (float.TryParse(value, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
@@ -520,17 +521,17 @@ namespace InvokeCode
             try
             {
                 string sValue = $"{v.Value}";
-                if (decimal.TryParse(sValue, out outvar))
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 sValue = sValue.Replace(".", ",");
-                if (decimal.TryParse(sValue, out outvar))
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }
                 sValue = sValue.Replace(",", ".");
-                if (decimal.TryParse(sValue, out outvar))
+                if (decimal.TryParse(sValue, NumberStyles.Float, CultureInfo.CurrentCulture, out outvar))
                 {
                     return true;
                 }

@@ -264,9 +264,6 @@ namespace InvokeCode
         public string IsGlobal { get; set; } = "False";
         [JsonIgnore]
         public object Value { get; set; }
-        /// <summary>
-        /// IsGlobal is not copied, so a copy always goes back to "False".
-        /// </summary>
         internal JavaScriptVariable Copy()
         {
             return new JavaScriptVariable()
@@ -275,6 +272,7 @@ namespace InvokeCode
                 JavaScriptName = this.JavaScriptName,
                 Direction = this.Direction,
                 Type = this.Type,
+                IsGlobal = this.IsGlobal,
             };
         }
         /// <summary>

@@ -156,14 +156,16 @@ namespace Telegram
                     // Cancelling the token stops the polling loop that StartReceiving began.
                     CTS.Cancel();
                 }
-                // If Close throws, the empty catch skips the lines below, so Client and CTS
-                // stay set and IsConnected can still report true.
+                // Close may be refused (the Bot API does so within ten minutes of connecting);
+                // the catch then clears Client and CTS too, so IsConnected reports false.
                 Client.Close().GetAwaiter().GetResult();
                 this.Client = null;
                 this.CTS = null;
             }
             catch
             {
+                this.Client = null;
+                this.CTS = null;
             }
         }
 

@@ -194,9 +194,9 @@ public class ClassProxy
                                 // "[]key".
                                 string index = string.Format("[{0}]{1}", section, key).ToLower();
                                 // Only a value both starting and ending with a double quote is
-                                // unquoted, and only one pair is removed. A lone '"' also passes
-                                // both checks, so the length guard matters before changing this.
-                                if (itemValue.StartsWith("\"") && itemValue.EndsWith("\""))
+                                // unquoted, and only one pair is removed. A lone '"' is kept as
+                                // it is.
+                                if (itemValue.Length >= 2 && itemValue.StartsWith("\"") && itemValue.EndsWith("\""))
                                 {
                                     itemValue = itemValue.Substring(1, itemValue.Length - 2);
                                 }

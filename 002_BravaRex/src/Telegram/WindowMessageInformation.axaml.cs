@@ -50,6 +50,7 @@ namespace Telegram
 		protected override void OnClosed(EventArgs e)
 		{
 			IsClosed = true;
+			TimerClose?.Stop();
 
 			base.OnClosed(e);
 		}

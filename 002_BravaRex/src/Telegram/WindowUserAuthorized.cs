@@ -56,6 +56,7 @@ namespace Telegram
         protected override void OnClosed(EventArgs e)
         {
             IsClosed = true;
+            TimerClose?.Stop();
             base.OnClosed(e);
         }
         private void but_cancel_Click(object sender, RoutedEventArgs args)
