@@ -54,11 +54,14 @@ namespace RallaVex.Tests
             Assert.Equal(ClassWork.StateEnum.Startup, Program.cWork.CurrentState);
             Assert.True(ClassHelper.NeedUninstall());
 
+            Directory.CreateDirectory(Path.Combine(path, "Images"));
+            Directory.CreateDirectory(Path.Combine(path, "Images.old"));
             var done = new ManualResetEventSlim();
             await Program.cWork.StartUninstall(done.Set);
             Assert.True(done.Wait(30000));
             Assert.False(File.Exists(Path.Combine(path, "Robot", "ProcessAgent.ico")));
             Assert.True(File.Exists(userFile));
+            Assert.Equal((true, false), (Directory.Exists(Path.Combine(path, "Images")), Directory.Exists(Path.Combine(path, "Images.old"))));
             Assert.False(File.Exists(task));
             Assert.False(ClassHelper.NeedUninstall());
             Assert.False(Program.cWork.GetIsAlreadyInstall());
@@ -133,6 +136,12 @@ namespace RallaVex.Tests
             Run(Path.Combine(path, "RallaVex.exe"), "/silent /uninstall", home);
             Assert.False(File.Exists(Path.Combine(path, "Robot", "ProcessAgent.ico")));
             Assert.Null(RegistryValue(home, uninstallKey, "UninstallString"));
+
+            // The payload can't be unpacked (a file stands where the install folder goes): nothing is recorded as installed.
+            Directory.Delete(path, true);
+            File.WriteAllText(path, "not a folder");
+            Run(typeof(Program).Assembly.Location, "/silent /current /attended", home);
+            Assert.Equal("", RegistryValue(home, @"SOFTWARE\RallaVex", "LastInstallPath"));
         }
 
         [Fact]

@@ -42,8 +42,12 @@ namespace RallaVex.Tests
                 grid.Rows[0].Cells[1].Value = guid;
                 Field<TextBox>(form, "text_OrkestrServer").Text = "https://orkestr.example:8443";
 
+                Field<TextBox>(form, "text_OrkestrServer").Text = "https://first.example";
                 Call(form, "but_saveclose_Click");
                 Assert.Equal(Color.LightGreen, grid.Rows[0].DefaultCellStyle.BackColor);
+                // Edited after that save: moving on to the licence saves again.
+                Field<TextBox>(form, "text_OrkestrServer").Text = "https://orkestr.example:8443";
+                Call(form, "button2_Click");
             }
 
             string folder = Path.Combine(Machine.Profiles, "alice", "AppData", "Roaming", "Zenrato RPA Data", "Setting");

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Globalization;
 using System.IO;
 using System.Net.Security;
 using System.Runtime.InteropServices;
@@ -217,9 +218,8 @@ namespace RallaVex
                     bool value = true;
                     if (excludepath != null && excludepath.Length > 0)
                     {
-                        // GetFileNameWithoutExtension strips anything after the last dot, so a
-                        // folder named "v1.2" is compared as "v1".
-                        string pathname = Path.GetFileNameWithoutExtension(directoryName);
+                        // The whole folder name is compared, dots included.
+                        string pathname = Path.GetFileName(directoryName);
                         foreach (object obj in excludepath)
                         {
                             if (obj.ToString() == pathname)
@@ -259,22 +259,21 @@ namespace RallaVex
         }
 
         /// <summary>
-        /// Dots are turned into commas before a culture-dependent parse, so "1.5" reads as 1.5 only
-        /// where the comma is the decimal separator. In other cultures the comma can be taken as a
-        /// group separator instead. Failure returns 0.
+        /// Commas are turned into dots before a culture-independent parse, so "1.5" and "1,5" both
+        /// read as 1.5 in every culture. Failure returns 0.
         /// </summary>
         internal static float ToFloat(string value)
         {
-            value = value.Replace('.', ',');
+            value = value.Replace(',', '.');
             float val = 0;
-            return float.TryParse(value.ToString(), out val) ? val : 0;
+            return float.TryParse(value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val) ? val : 0;
         }
 
         internal static double ToDouble(string value)
         {
-            value = value.Replace('.', ',');
+            value = value.Replace(',', '.');
             double val = 0;
-            return double.TryParse(value.ToString(), out val) ? val : 0;
+            return double.TryParse(value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out val) ? val : 0;
         }
 
         /// <summary>
@@ -462,14 +461,14 @@ namespace RallaVex
             int strokeOffset = Convert.ToInt32(Math.Ceiling(DrawPen.Width));
             Bounds = Rectangle.Inflate(Bounds, -strokeOffset, -strokeOffset);
             DrawPen.EndCap = DrawPen.StartCap = LineCap.Round;
-            var gfxPath = new System.Drawing.Drawing2D.GraphicsPath();
+            using var gfxPath = new System.Drawing.Drawing2D.GraphicsPath();
             gfxPath.AddArc(Bounds.X, Bounds.Y, CornerRadius, CornerRadius, 180, 90);
             gfxPath.AddArc(Bounds.X + Bounds.Width - CornerRadius, Bounds.Y, CornerRadius, CornerRadius, 270, 90);
             gfxPath.AddArc(Bounds.X + Bounds.Width - CornerRadius, Bounds.Y + Bounds.Height - CornerRadius, CornerRadius, CornerRadius, 0, 90);
             gfxPath.AddArc(Bounds.X, Bounds.Y + Bounds.Height - CornerRadius, CornerRadius, CornerRadius, 90, 90);
             gfxPath.CloseAllFigures();
-            // The brush is created per call and not disposed.
-            gfx.FillPath(new SolidBrush(FillColor), gfxPath);
+            using var brush = new SolidBrush(FillColor);
+            gfx.FillPath(brush, gfxPath);
             gfx.DrawPath(DrawPen, gfxPath);
         }
 
@@ -485,9 +484,8 @@ namespace RallaVex
             string[] words = text.Split(' ');
             for (int k = 0; k < words.Length; k++)
             {
-                // The measured text includes a leading space even for the first word, so the first
-                // line is measured slightly wide.
-                if (TextRenderer.MeasureText(ret + " " + words[k], font).Width < tempwidth)
+                // The first word always starts the text, whatever its width.
+                if (ret.Length == 0 || TextRenderer.MeasureText(ret + " " + words[k], font).Width < tempwidth)
                 {
                     if (ret.Length > 0) ret += " ";
                     ret += words[k];
@@ -605,14 +603,14 @@ namespace RallaVex
         }
 
         /// <summary>
-        /// Always returns exactly maxcount bytes, zero padded. Characters are limited, not bytes,
-        /// so multibyte code pages can overflow and throw.
+        /// Always returns exactly maxcount bytes, zero padded; longer encoded text is cut at
+        /// maxcount bytes.
         /// </summary>
         internal static byte[] ToByteArray(string value, int maxcount)
         {
             byte[] data = new byte[maxcount];
-            int len = value.Length < maxcount ? value.Length : maxcount;
-            System.Text.Encoding.Default.GetBytes(value, 0, len, data, 0);
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(value);
+            Array.Copy(bytes, data, Math.Min(bytes.Length, maxcount));
             return data;
         }
 
@@ -787,8 +785,7 @@ namespace RallaVex
         {
             var val1 = x2 - x1;
             var val2 = x - x1;
-            // The range counts as zero when it rounds to 0, so spans under 0.5 return y1.
-            if (Math.Round(val1) == 0) return y1;
+            if (val1 == 0) return y1;
             float val3 = (y2 - y1) * (val2 / val1);
             val3 += y1;
             return val3;
@@ -843,14 +840,13 @@ namespace RallaVex
         internal static void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs)
         {
             DirectoryInfo dir = new DirectoryInfo(sourceDirName);
-            // Throws DirectoryNotFoundException before the Exists check below when the source is
-            // missing.
-            DirectoryInfo[] dirs = dir.GetDirectories();
 
             if (!dir.Exists)
             {
                 return;
             }
+
+            DirectoryInfo[] dirs = dir.GetDirectories();
 
             // If the destination directory doesn't exist, create it.
             if (!Directory.Exists(destDirName))

@@ -163,7 +163,15 @@ namespace RallaVex
                             }
                         );
                     }
-                    catch { break; }
+                    catch (Exception ex)
+                    {
+                        // A failed unpack puts the user's files back and is rolled back as a
+                        // cancel is, so it is neither recorded nor reported as completed.
+                        Logger.Log(ex);
+                        cBackupControl.Restore();
+                        BreakInstall();
+                        break;
+                    }
                     finally
                     {
                         msData.Close();
@@ -306,10 +314,9 @@ namespace RallaVex
                 try
                 {
                     // The existing rule is deleted first so repeated installs do not stack
-                    // duplicate rules. The two calls are not awaited, so their order is not
-                    // guaranteed.
+                    // duplicate rules. The delete is waited for, so it can't remove the new rule.
                     string arguments = "-delete ZenratoVNCServer";
-                    Process.Start(exeFilePath, arguments);
+                    Process.Start(exeFilePath, arguments)?.WaitForExit();
                 }
                 catch { }
                 try
@@ -332,7 +339,7 @@ namespace RallaVex
                 try
                 {
                     string arguments = "-delete ZenratoRemoteDebug";
-                    Process.Start(exeFilePath, arguments);
+                    Process.Start(exeFilePath, arguments)?.WaitForExit();
                 }
                 catch { }
                 try

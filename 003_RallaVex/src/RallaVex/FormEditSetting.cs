@@ -109,15 +109,12 @@ namespace RallaVex
         }
 
         /// <summary>
-        /// Saves first unless a save has already run on this form, marked by a non-null Tag, so
-        /// moving on to license confirmation never loses unsaved edits.
+        /// Saves first, even when a save has already run on this form, so moving on to license
+        /// confirmation never loses edits made since.
         /// </summary>
         private void button2_Click(object sender, EventArgs e)
         {
-            if (this.but_saveclose.Tag == null)
-            {
-                this.but_saveclose_Click(sender, e);
-            }
+            this.but_saveclose_Click(sender, e);
             Program.cWork.CurrentState = ClassWork.StateEnum.ConfirmLicense;
             Close();
         }
@@ -127,8 +124,7 @@ namespace RallaVex
             SaveSetting();
             SetRobotSettingUsers();
 
-            // Any non-null Tag counts as saved; the empty string is just a marker checked by
-            // button2_Click.
+            // Any non-null Tag marks that this form has saved; the empty string is just a marker.
             this.but_saveclose.Tag = "";
         }
 
@@ -228,9 +224,9 @@ namespace RallaVex
                     {
                         ini_setting = new IniParser.Model.IniData();
                     }
-                    // The old file is deleted right after it is read, so if a later step throws,
-                    // the account can be left with no setting file at all until the next save
-                    // succeeds.
+                    // The old file is copied aside by SaveBackup, then deleted, so a later step
+                    // that throws leaves the account its settings in the backup copy.
+                    SaveBackup(settingpath);
                     File.Delete(settingpath);
                 }
                 if (File.Exists(proxypath))
@@ -243,6 +239,7 @@ namespace RallaVex
                     {
                         ini_proxy = new IniParser.Model.IniData();
                     }
+                    SaveBackup(proxypath);
                     File.Delete(proxypath);
                 }
 

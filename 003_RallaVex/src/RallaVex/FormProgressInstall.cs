@@ -90,8 +90,9 @@ namespace RallaVex
         }
         private void but_close_Click(object sender, EventArgs e)
         {
-            Program.cWork.CurrentState = ClassWork.StateEnum.Exit;
-            Close();
+            // The install runs while this screen is open, so closing cancels it as the cancel
+            // button does; BreakInstallCompleted then sets Exit and closes the form.
+            button1_Click(sender, e);
         }
         private void timer_initialize_Tick(object sender, EventArgs e)
         {
@@ -118,6 +119,7 @@ namespace RallaVex
             {
                 Program.cWork.CurrentState = ClassWork.StateEnum.Exit;
             }
+            Program.cWork.InstallProgress -= CWork_InstallProgress;
         }
 
         #region Form Events

@@ -108,6 +108,7 @@ namespace RallaVex
             // Locks the choices that would switch the state while removal runs.
             but_reinstall.Enabled = false;
             button1.Enabled = false;
+            but_close.Enabled = false;
             Program.cWork.StartUninstall(UninstallCompleted);
         }
 
