@@ -34,9 +34,10 @@ namespace Telegram
         private int _Timeout = 15;
         /// <summary>
         /// Before a connection exists, only the stored value changes. CreateConnection applies it
-        /// to the new client.
+        /// to the new client. A client that has already made requests refuses the change, and the
+        /// value in effect stays.
         /// </summary>
-        public int Timeout { get { return _Timeout; } set { _Timeout = value; try { if (Client is not null) { Client.Timeout = TimeSpan.FromSeconds(_Timeout); } } catch { } } }
+        public int Timeout { get { return _Timeout; } set { try { if (Client is not null) { Client.Timeout = TimeSpan.FromSeconds(value); } _Timeout = value; } catch { } } }
         private int _NumberAttempts = 0;
         public int NumberAttempts { get { return _NumberAttempts; } set { _NumberAttempts = value; } }
         public bool DisableNotification { get; set; }
@@ -56,11 +57,15 @@ namespace Telegram
             // so the file log handler has somewhere to write.
             RootPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "sherpa-rpa-data", "telegram");
             Directory.CreateDirectory(RootPath);
-            SimpleLogger.Logger.LoggerHandlerManager.AddHandler(new SimpleLogger.Logging.Handlers.FileLoggerHandler(new SimpleLogger.Logging.Formatters.SimpleLoggerFormatter(), "telegram_bot.log", RootPath, 3, 10000000));
+            // The handlers are process-wide, so the file handler is added by the first bot only.
+            if (!IsFileLogAdded)
+                SimpleLogger.Logger.LoggerHandlerManager.AddHandler(new SimpleLogger.Logging.Handlers.FileLoggerHandler(new SimpleLogger.Logging.Formatters.SimpleLoggerFormatter(), "telegram_bot.log", RootPath, 3, 10000000));
+            IsFileLogAdded = true;
             cProxy = new ClassProxy();
             SimpleLogger.Logger.Log("------------------");
         }
 
+        private static bool IsFileLogAdded;
         private CancellationTokenSource? CTS;
         private ClassProxy cProxy;
 
@@ -77,6 +82,8 @@ namespace Telegram
         {
             try
             {
+                // A connection made again without CloseConnection stops the earlier polling.
+                CTS?.Cancel();
                 // A timeout of 1 or less keeps the previous value. For example, passing 0 leaves
                 // the default of 15 seconds.
                 if (timeout > 1)
@@ -242,7 +249,7 @@ namespace Telegram
             Hashtable retchats = new Hashtable();
             try
             {
-                foreach (var chat in this.ListChats)
+                foreach (var chat in this.ListChats.ToArray())
                 {
                     // Keys are lowercase usernames, so chats whose names differ only in case
                     // collapse into one entry, and the last one wins. An exception stops the loop,
@@ -269,7 +276,7 @@ namespace Telegram
             // Usernames match with or without a leading "@" and ignoring case, so "@Name" and
             // "name" find the same chat.
             chatid2username = chatid2username.TrimStart('@').ToLower();
-            foreach (var chat in this.ListChats)
+            foreach (var chat in this.ListChats.ToArray())
             {
                 if (chat.Username.ToLower() == chatid2username)
                 {
@@ -821,15 +828,19 @@ namespace Telegram
         private void AddBotChat(BotChat thischat)
         {
             // Chats are deduplicated by Id. The first username seen for an id is kept, and the
-            // file is rewritten only when a new chat is added.
-            foreach (var chat in this.ListChats)
+            // file is rewritten only when a new chat is added. The check and the add are one step
+            // for other threads.
+            lock (this.ListChats.SyncRoot)
             {
-                if (chat.Id == thischat.Id)
+                foreach (var chat in this.ListChats)
                 {
-                    return;
+                    if (chat.Id == thischat.Id)
+                    {
+                        return;
+                    }
                 }
+                this.ListChats.Add(thischat);
             }
-            this.ListChats.Add(thischat);
             this.SaveListChats();
         }
         public void SetListChats(Dictionary<string, long> newlist)
@@ -899,7 +910,7 @@ namespace Telegram
             {
                 var filename = this.GetDataFileName("listchats.dat");
                 var sb = new System.Text.StringBuilder();
-                foreach (var chat in this.ListChats)
+                foreach (var chat in this.ListChats.ToArray())
                 {
                     sb.AppendLine(chat.Export());
                 }
