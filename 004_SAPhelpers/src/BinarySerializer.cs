@@ -31,23 +31,17 @@ namespace SAPhelpers
             return outputObject;
         }
 
+        /// <summary>
+        /// A failure, such as an object not marked serializable, reaches the caller.
+        /// </summary>
         public static string Serialize(object ObjectToSerialize)
         {
-            string result = "";
-            try
+            using (var ms = new MemoryStream())
             {
-                using (var ms = new MemoryStream())
-                {
-                    BinaryFormatter bf = new BinaryFormatter();
-                    bf.Serialize(ms, ObjectToSerialize);
-                    result = Convert.ToBase64String(ms.ToArray());
-                }
+                BinaryFormatter bf = new BinaryFormatter();
+                bf.Serialize(ms, ObjectToSerialize);
+                return Convert.ToBase64String(ms.ToArray());
             }
-            catch
-            {
-                throw;
-            }
-            return result;
         }
 
         /// <summary>

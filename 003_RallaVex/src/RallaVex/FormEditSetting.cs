@@ -123,9 +123,6 @@ namespace RallaVex
         {
             SaveSetting();
             SetRobotSettingUsers();
-
-            // Any non-null Tag marks that this form has saved; the empty string is just a marker.
-            this.but_saveclose.Tag = "";
         }
 
         private void SaveSetting()
