@@ -20,18 +20,18 @@ namespace ProcessAgent
         internal static bool IsEmpty(string value) => string.IsNullOrWhiteSpace(value);
 
         /// <summary>
-        /// The item beside ct in the direction (dx, dy): the nearest one within CellGap that
-        /// overlaps ct across that direction by at least half of the smaller of the two; null
+        /// The item beside origin in the direction (dx, dy): the nearest one within CellGap that
+        /// overlaps origin across that direction by at least half of the smaller of the two; null
         /// when there is none.
         /// </summary>
-        internal static CaptureCVRect GetItem(List<CaptureCVRect> items, CaptureCVRect ct, int dx, int dy)
+        internal static CaptureCVRect GetItem(List<CaptureCVRect> items, CaptureCVRect origin, int dx, int dy)
         {
-            Rectangle r = ct.Rect;
+            Rectangle r = origin.Rect;
             CaptureCVRect best = null;
             int bestGap = int.MaxValue;
             foreach (var item in items)
             {
-                if (ReferenceEquals(item, ct)) continue;
+                if (ReferenceEquals(item, origin)) continue;
                 Rectangle c = item.Rect;
                 int gap, overlap, needed;
                 if (dx != 0)
@@ -53,17 +53,17 @@ namespace ProcessAgent
         }
 
         /// <summary>Renumbers the grid so that its first column and row are 0.</summary>
-        internal static void CorrectionXY(List<Cell> vis)
+        internal static void CorrectionXY(List<Cell> grid)
         {
-            if (vis.Count == 0) return;
-            int minX = vis.Min(c => c.X), minY = vis.Min(c => c.Y);
-            foreach (var c in vis) { c.X -= minX; c.Y -= minY; }
+            if (grid.Count == 0) return;
+            int minX = grid.Min(c => c.X), minY = grid.Min(c => c.Y);
+            foreach (var c in grid) { c.X -= minX; c.Y -= minY; }
         }
 
         /// <summary>Gives every cell of a row the row's top and bottom.</summary>
-        internal static void CorrectionHeight(List<Cell> vis)
+        internal static void CorrectionHeight(List<Cell> grid)
         {
-            foreach (var row in vis.GroupBy(c => c.Y))
+            foreach (var row in grid.GroupBy(c => c.Y))
             {
                 int top = row.Min(c => c.Item.Rect.Top), bottom = row.Max(c => c.Item.Rect.Bottom);
                 foreach (var c in row) { c.Item.Rect.Y = top; c.Item.Rect.Height = bottom - top; }
@@ -71,34 +71,34 @@ namespace ProcessAgent
         }
 
         /// <summary>Drops repeats: an item reached twice, or a second cell at the same place.</summary>
-        internal static void CorrectionCells(List<Cell> vis)
+        internal static void CorrectionCells(List<Cell> grid)
         {
             var seen = new HashSet<CaptureCVRect>();
             var places = new HashSet<(int, int)>();
-            vis.RemoveAll(c => !seen.Add(c.Item) || !places.Add((c.X, c.Y)));
+            grid.RemoveAll(c => !seen.Add(c.Item) || !places.Add((c.X, c.Y)));
         }
 
         /// <summary>True when a cell of the grid has exactly this rectangle.</summary>
-        internal static bool Contains(List<Cell> vis, Rectangle rect) => vis.Any(c => c.Item.Rect == rect);
+        internal static bool Contains(List<Cell> grid, Rectangle rect) => grid.Any(c => c.Item.Rect == rect);
 
         /// <summary>
         /// Adds a rectangle to the row of rowCell: in the column whose left edge it shares (within
         /// 5 pixels), else in the column after the row's last cell to its left.
         /// </summary>
-        internal static void InsertItem(List<Cell> vis, Cell rowCell, Rectangle rect)
+        internal static void InsertItem(List<Cell> grid, Cell rowCell, Rectangle rect)
         {
-            var column = vis.FirstOrDefault(c => Math.Abs(c.Item.Rect.Left - rect.Left) < 5);
-            int x = column?.X ?? (vis.Where(c => c.Y == rowCell.Y && c.Item.Rect.Left < rect.Left).Select(c => c.X).DefaultIfEmpty(rowCell.X - 1).Max() + 1);
-            vis.Add(new Cell(x, rowCell.Y) { Item = new CaptureCVRect { X = rect.X, Y = rect.Y, Width = rect.Width, Height = rect.Height, Rect = rect } });
+            var column = grid.FirstOrDefault(c => Math.Abs(c.Item.Rect.Left - rect.Left) < 5);
+            int x = column?.X ?? (grid.Where(c => c.Y == rowCell.Y && c.Item.Rect.Left < rect.Left).Select(c => c.X).DefaultIfEmpty(rowCell.X - 1).Max() + 1);
+            grid.Add(new Cell(x, rowCell.Y) { Item = new CaptureCVRect { X = rect.X, Y = rect.Y, Width = rect.Width, Height = rect.Height, Rect = rect } });
         }
 
         /// <summary>Drops cells without area.</summary>
-        internal static void CorrectionEmpty(List<Cell> vis) => vis.RemoveAll(c => c.Item.Rect.Width <= 0 || c.Item.Rect.Height <= 0);
+        internal static void CorrectionEmpty(List<Cell> grid) => grid.RemoveAll(c => c.Item.Rect.Width <= 0 || c.Item.Rect.Height <= 0);
 
         /// <summary>Gives every cell of a column the column's left and right edge.</summary>
-        internal static void CorrectionWidth(List<Cell> vis)
+        internal static void CorrectionWidth(List<Cell> grid)
         {
-            foreach (var column in vis.GroupBy(c => c.X))
+            foreach (var column in grid.GroupBy(c => c.X))
             {
                 int left = column.Min(c => c.Item.Rect.Left), right = column.Max(c => c.Item.Rect.Right);
                 foreach (var c in column) { c.Item.Rect.X = left; c.Item.Rect.Width = right - left; }
@@ -106,25 +106,25 @@ namespace ProcessAgent
         }
 
         /// <summary>Where two cells share a place, keeps the larger.</summary>
-        internal static void CorrectionDouble(List<Cell> vis)
+        internal static void CorrectionDouble(List<Cell> grid)
         {
-            foreach (var place in vis.GroupBy(c => (c.X, c.Y)).Where(g => g.Count() > 1).ToList())
+            foreach (var place in grid.GroupBy(c => (c.X, c.Y)).Where(g => g.Count() > 1).ToList())
             {
                 var keep = place.OrderByDescending(c => c.Item.Rect.Width * c.Item.Rect.Height).First();
-                vis.RemoveAll(c => c.X == keep.X && c.Y == keep.Y && !ReferenceEquals(c, keep));
+                grid.RemoveAll(c => c.X == keep.X && c.Y == keep.Y && !ReferenceEquals(c, keep));
             }
         }
 
-        internal static Cell GetXY(List<Cell> vis, int x, int y) => vis.FirstOrDefault(c => c.X == x && c.Y == y);
+        internal static Cell GetXY(List<Cell> grid, int x, int y) => grid.FirstOrDefault(c => c.X == x && c.Y == y);
 
         /// <summary>The cell of column x in the reference row, whose edges the others follow.</summary>
-        internal static Cell GetSimilarY(List<Cell> vis, int x, int y, int referenceRow) => GetXY(vis, x, referenceRow);
+        internal static Cell GetSimilarY(List<Cell> grid, int x, int y, int referenceRow) => GetXY(grid, x, referenceRow);
 
         /// <summary>The number of columns (the highest X + 1).</summary>
-        internal static int MaxX(List<Cell> vis) => vis.Count == 0 ? 0 : vis.Max(c => c.X) + 1;
+        internal static int MaxX(List<Cell> grid) => grid.Count == 0 ? 0 : grid.Max(c => c.X) + 1;
 
         /// <summary>The number of rows (the highest Y + 1).</summary>
-        internal static int MaxY(List<Cell> vis) => vis.Count == 0 ? 0 : vis.Max(c => c.Y) + 1;
+        internal static int MaxY(List<Cell> grid) => grid.Count == 0 ? 0 : grid.Max(c => c.Y) + 1;
 
         internal static bool IsEmptyColumn(DataTable table, int column) =>
             table.Rows.Cast<DataRow>().All(r => string.IsNullOrWhiteSpace(Convert.ToString(r[column])));

@@ -109,7 +109,7 @@ namespace ProcessAgent
                 // Statuses 0 and 1 report protocol 0; any other status reports 1.
                 req.AddParam(
                     "ServerDebugProtocol",
-                    status == 1 || status == 0 ? 0 : 1);
+                    status == ConnectorHost.StatusStarting || status == 0 ? 0 : 1);
                 var response = req.Post(profile.Server.AbsoluteUri.TrimEnd('/') + "/api/robot/heartbeat").ToString();
                 return Protocol.Json().Deserialize<Dictionary<string, object>>(response);
             }

@@ -94,12 +94,10 @@ namespace ProcessAgent.ClassTools
 
         void ProcessedCalculate(ref BaseUIBlock block)
         {
-            FlaUI.Core.FindElementEnum findElementEnum = FlaUI.Core.FindElementEnum.IsForeground;
-
             AutomationElement element;
             AutomationElement element2 = null;
 
-            if (Program.helpers.WaitFindElement(block, findElementEnum, out element))
+            if (Program.helpers.WaitFindElement(block, FlaUI.Core.FindElementEnum.IsForeground, out element))
             {
                 if (element == null)
                 {
@@ -117,22 +115,22 @@ namespace ProcessAgent.ClassTools
                 // the screenshot, so the element's rectangle is shifted by its X and Y to land in
                 // image pixels; a window at 100,50 with the element at 300,250 gives an element at
                 // 200,200 in the image, whose center picks the starting cell.
-                Rectangle nullRect = element.GetLastBoundingRectangle();
+                Rectangle windowRect = element.GetLastBoundingRectangle();
                 Rectangle boundingRectangle = element.BoundingRectangle;
-                boundingRectangle.X -= nullRect.X;
-                boundingRectangle.Y -= nullRect.Y;
+                boundingRectangle.X -= windowRect.X;
+                boundingRectangle.Y -= windowRect.Y;
 
                 Point rectcenter = boundingRectangle.Center();
 
                 // The check comes after the shift; an empty window rectangle would give a capture
                 // with no area, so the run stops here.
-                if (nullRect.IsEmpty)
+                if (windowRect.IsEmpty)
                 {
                     block.Result = PSResult.InternalError("It is impossible to define the Bounding Rectangle in the element");
                     return;
                 }
 
-                ClassOCRBase tCapt = null;
+                ClassOCRBase ocr = null;
 
                 string module = "Tesseract";
                 float resize = 1;
@@ -147,10 +145,10 @@ namespace ProcessAgent.ClassTools
 
                 languages = Program.helpers.ValidateOCRLanguages(block.ReplaceLanguages, languages);
 
-                tCapt = ClassOCRBase.GetOCR(module, resize: resize);
-                tCapt.Timeout = 30;
-                tCapt.Initialize();
-                tCapt.SetLanguages(languages);
+                ocr = ClassOCRBase.GetOCR(module, resize: resize);
+                ocr.Timeout = 30;
+                ocr.Initialize();
+                ocr.SetLanguages(languages);
 
                 DataTable dt = new DataTable();
 
@@ -177,7 +175,7 @@ namespace ProcessAgent.ClassTools
                     File.Delete(imageFilePath);
 
                     currentImage?.Dispose();
-                    currentImage = Program.helpers.CaptureScreen(nullRect);
+                    currentImage = Program.helpers.CaptureScreen(windowRect);
 
                     // The loop ends once a new capture is more than 97 percent like the previous
                     // one, meaning the paging click no longer changed the screen. On the first
@@ -220,16 +218,16 @@ namespace ProcessAgent.ClassTools
                         if (!items[i].IsLabel)
                             continue;
 
-                        CaptureCVRect label1 = items[i];
+                        CaptureCVRect label = items[i];
                         bool insideLabel = false;
                         for (int j = 0; j < items.Count; j++)
                         {
                             if (items[j].IsLabel)
                                 continue;
 
-                            CaptureCVRect label2 = items[j];
+                            CaptureCVRect cell = items[j];
 
-                            if (label2.Rect.Contains(label1.Rect))
+                            if (cell.Rect.Contains(label.Rect))
                             {
                                 insideLabel = true;
                                 break;
@@ -263,79 +261,79 @@ namespace ProcessAgent.ClassTools
                         return;
                     }
 
-                    var vis = new List<Coordinate<CaptureCVRect>>();
+                    var grid = new List<Coordinate<CaptureCVRect>>();
                     int x = 0;
                     int y = 0;
 
-                    vis.Add(new Coordinate<CaptureCVRect>(x, y) { Item = firstItem });
+                    grid.Add(new Coordinate<CaptureCVRect>(x, y) { Item = firstItem });
 
                     // The row through the start cell is walked left with negative X indices and
                     // then right with positive ones, so grid X values can be below zero until the
                     // correction steps renumber them.
                     int xx = x;
-                    var ct = firstItem;
+                    var current = firstItem;
                     while (true)
                     {
                         xx--;
-                        ct = GetItem(items, ct, -1, 0);
-                        if (ct == null)
+                        current = GetItem(items, current, -1, 0);
+                        if (current == null)
                             break;
-                        vis.Add(new Coordinate<CaptureCVRect>(xx, y) { Item = ct });
+                        grid.Add(new Coordinate<CaptureCVRect>(xx, y) { Item = current });
                     }
                     xx = x;
-                    ct = firstItem;
+                    current = firstItem;
                     while (true)
                     {
                         xx++;
-                        ct = GetItem(items, ct, 1, 0);
-                        if (ct == null)
+                        current = GetItem(items, current, 1, 0);
+                        if (current == null)
                             break;
-                        vis.Add(new Coordinate<CaptureCVRect>(xx, y) { Item = ct });
+                        grid.Add(new Coordinate<CaptureCVRect>(xx, y) { Item = current });
                     }
 
                     // The loop bound is the size of the start row only, taken before columns are
                     // added; each cell of that row is then walked up and down, and cells found
-                    // that way are appended to vis but never used as starting points.
-                    var t = vis.ToArray();
+                    // that way are appended to grid but never used as starting points.
+                    int startRowCount = grid.Count;
 
-                    for (int i = 0; i < t.Length; i++)
+                    for (int i = 0; i < startRowCount; i++)
                     {
-                        int yy = vis[i].Y;
+                        int yy = grid[i].Y;
 
-                        ct = vis[i].Item;
+                        current = grid[i].Item;
                         while (true)
                         {
                             yy--;
-                            ct = GetItem(items, ct, 0, -1);
-                            if (ct == null)
+                            current = GetItem(items, current, 0, -1);
+                            if (current == null)
                                 break;
-                            vis.Add(new Coordinate<CaptureCVRect>(vis[i].X, yy) { Item = ct });
+                            grid.Add(new Coordinate<CaptureCVRect>(grid[i].X, yy) { Item = current });
                         }
-                        yy = vis[i].Y;
+                        yy = grid[i].Y;
 
-                        ct = vis[i].Item;
+                        current = grid[i].Item;
                         while (true)
                         {
                             yy++;
-                            ct = GetItem(items, ct, 0, 1);
-                            if (ct == null)
+                            current = GetItem(items, current, 0, 1);
+                            if (current == null)
                                 break;
-                            vis.Add(new Coordinate<CaptureCVRect>(vis[i].X, yy) { Item = ct });
+                            grid.Add(new Coordinate<CaptureCVRect>(grid[i].X, yy) { Item = current });
                         }
                     }
 
                     // The correction steps run in this order because each one expects the grid
                     // left by the step before it.
-                    CorrectionXY(vis);
-                    CorrectionHeight(vis);
-                    CorrectionCells(vis);
+                    CorrectionXY(grid);
+                    CorrectionHeight(grid);
+                    CorrectionCells(grid);
                     #region Добавление watershed
 
                     int min_x = int.MaxValue;
                     int min_y = int.MaxValue;
                     int max_x = int.MinValue;
                     int max_y = int.MinValue;
-                    foreach (Coordinate<CaptureCVRect> item in vis)
+                    foreach (Coordinate<CaptureCVRect> item in grid)
                     {
                         if (item.Item.Rect.Left < min_x)
                             min_x = item.Item.Rect.Left;
@@ -355,7 +353,7 @@ namespace ProcessAgent.ClassTools
                     var watershedCoverages = new List<Rectangle>();
                     foreach (CaptureCVRect watershedCoverage in items)
                     {
-                        if (!Contains(vis, watershedCoverage.Rect))
+                        if (!Contains(grid, watershedCoverage.Rect))
                         {
                             if (borders.Contains(watershedCoverage.Rect))
                             {
@@ -399,32 +397,32 @@ namespace ProcessAgent.ClassTools
 
                     foreach (var coordinate in watershedCoverages)
                     {
-                        Coordinate<CaptureCVRect> resultAdd = null;
+                        Coordinate<CaptureCVRect> rowCell = null;
 
                         // A remaining candidate joins the grid beside the first cell whose top and
                         // bottom are both within 5 pixels of it, meaning the same row; a candidate
                         // that matches no row is dropped.
-                        foreach (Coordinate<CaptureCVRect> item in vis)
+                        foreach (Coordinate<CaptureCVRect> item in grid)
                         {
                             if (Math.Abs(item.Item.Rect.Top - coordinate.Top) < 5 && Math.Abs(item.Item.Rect.Bottom - coordinate.Bottom) < 5)
                             {
-                                resultAdd = item;
+                                rowCell = item;
                                 break;
                             }
                         }
 
-                        if (resultAdd == null)
+                        if (rowCell == null)
                             continue;
 
-                        InsertItem(vis, resultAdd, coordinate);
+                        InsertItem(grid, rowCell, coordinate);
                     }
                     #endregion
-                    ClassSystem.CorrectionEmpty(vis);
-                    ClassSystem.CorrectionWidth(vis);
-                    ClassSystem.CorrectionDouble(vis);
+                    ClassSystem.CorrectionEmpty(grid);
+                    ClassSystem.CorrectionWidth(grid);
+                    ClassSystem.CorrectionDouble(grid);
                     #region
-                    int countx = ClassSystem.MaxX(vis);
-                    int county = ClassSystem.MaxY(vis);
+                    int countx = ClassSystem.MaxX(grid);
+                    int county = ClassSystem.MaxY(grid);
 
                     // Within each row, a cell whose left edge matches the reference cell from
                     // GetSimilarY is stretched right to 5 pixels before the next cell; one whose
@@ -435,28 +433,28 @@ namespace ProcessAgent.ClassTools
                     {
                         for (int j = 0; j < countx; j++)
                         {
-                            var result = ClassSystem.GetXY(vis, j, i);
-                            if (result != null)
+                            var cell = ClassSystem.GetXY(grid, j, i);
+                            if (cell != null)
                             {
-                                var result3 = ClassSystem.GetSimilarY(vis, j, i, 0);
-                                if (result3 != null)
+                                var reference = ClassSystem.GetSimilarY(grid, j, i, 0);
+                                if (reference != null)
                                 {
-                                    if (Math.Abs(result.Item.Rect.Left - result3.Item.Rect.Left) < 5)
+                                    if (Math.Abs(cell.Item.Rect.Left - reference.Item.Rect.Left) < 5)
                                     {
-                                        var result4 = ClassSystem.GetXY(vis, j + 1, i);
-                                        if (result4 != null)
+                                        var next = ClassSystem.GetXY(grid, j + 1, i);
+                                        if (next != null)
                                         {
-                                            result.Item.Rect.Width = result4.Item.Rect.Left - 5 - result.Item.Rect.X;
+                                            cell.Item.Rect.Width = next.Item.Rect.Left - 5 - cell.Item.Rect.X;
                                         }
                                     }
-                                    if (Math.Abs(result.Item.Rect.Right - result3.Item.Rect.Right) < 5)
+                                    if (Math.Abs(cell.Item.Rect.Right - reference.Item.Rect.Right) < 5)
                                     {
-                                        var result4 = ClassSystem.GetXY(vis, j - 1, i);
-                                        if (result4 != null)
+                                        var previous = ClassSystem.GetXY(grid, j - 1, i);
+                                        if (previous != null)
                                         {
-                                            int widthToRight = result4.Item.Rect.Right + 5 - result.Item.Rect.X;
-                                            result.Item.Rect.X = result4.Item.Rect.Right + 5;
-                                            result.Item.Rect.Width -= widthToRight;
+                                            int widthToRight = previous.Item.Rect.Right + 5 - cell.Item.Rect.X;
+                                            cell.Item.Rect.X = previous.Item.Rect.Right + 5;
+                                            cell.Item.Rect.Width -= widthToRight;
                                         }
                                     }
                                 }
@@ -466,14 +464,14 @@ namespace ProcessAgent.ClassTools
                     #endregion
                     if (Paths.IsCVTest)
                     {
-                        Program.cLog.WriteProcessLog(imageFilePath, vis);
+                        Program.cLog.WriteProcessLog(imageFilePath, grid);
                     }
 
                     int errorCount = 3;
 
                     // ParseTsv runs OCR on the whole saved image; it is tried three times, and the
                     // third failure ends the step with a recognition error.
-                    while (!tCapt.ParseTsv(imageFilePath))
+                    while (!ocr.ParseTsv(imageFilePath))
                     {
                         errorCount = errorCount - 1;
 
@@ -486,22 +484,20 @@ namespace ProcessAgent.ClassTools
                         return;
                     }
 
-                    tCapt.Result.TrimItems();
-                    tCapt.Result.SortItems(false, false);
+                    ocr.Result.TrimItems();
+                    ocr.Result.SortItems(false, false);
 
                     // Each cell's text is the OCR words found inside its rectangle, so cell
                     // geometry must be final before this loop.
-                    foreach (Coordinate<CaptureCVRect> item in vis)
+                    foreach (Coordinate<CaptureCVRect> item in grid)
                     {
-                        var res = tCapt.Result.GetItemsInRectangle(new Rectangle(item.Item.Rect.X, item.Item.Rect.Y, item.Item.Rect.Width, item.Item.Rect.Height));
-                        var t3 = res.GetString();
-                        item.Item.Text = t3;
+                        item.Item.Text = ocr.Result.GetItemsInRectangle(item.Item.Rect).GetString();
                     }
 
                     // The grid bounds are read again because the correction steps above may have
                     // changed them.
-                    countx = ClassSystem.MaxX(vis);
-                    county = ClassSystem.MaxY(vis);
+                    countx = ClassSystem.MaxX(grid);
+                    county = ClassSystem.MaxY(grid);
 
                     DataTable table = new DataTable();
 
@@ -512,13 +508,13 @@ namespace ProcessAgent.ClassTools
                     // strings so that unset cells are never null.
                     for (int i = 0; i < county; i++)
                     {
-                        bool val = false;
+                        bool rowHasCells = false;
 
                         for (int j = 0; j < countx; j++)
                         {
-                            var result = ClassSystem.GetXY(vis, j, i);
+                            var cell = ClassSystem.GetXY(grid, j, i);
 
-                            if (result != null)
+                            if (cell != null)
                             {
                                 while (table.Columns.Count <= j)
                                 {
@@ -527,17 +523,17 @@ namespace ProcessAgent.ClassTools
 
                                 while (table.Rows.Count <= rowi)
                                 {
-                                    string[] row = new string[table.Columns.Count];
-                                    for (int k = 0; k < row.Length; k++) row[k] = "";
-                                    table.Rows.Add(row);
+                                    string[] emptyRow = new string[table.Columns.Count];
+                                    for (int k = 0; k < emptyRow.Length; k++) emptyRow[k] = "";
+                                    table.Rows.Add(emptyRow);
                                 }
 
-                                table.Rows[rowi].SetField<string>(j, result.Item.Text);
-                                val = true;
+                                table.Rows[rowi].SetField<string>(j, cell.Item.Text);
+                                rowHasCells = true;
                             }
                         }
 
-                        if (val)
+                        if (rowHasCells)
                             rowi++;
                     }
 
@@ -575,9 +571,9 @@ namespace ProcessAgent.ClassTools
 
                     // MergeDataTables appends this page to the result; a true result ends paging,
                     // and the AI path logs that case as a full match.
-                    bool res1 = ClassSystem.MergeDataTables(ref dt, table);
+                    bool pagingEnded = ClassSystem.MergeDataTables(ref dt, table);
 
-                    if (res1)
+                    if (pagingEnded)
                         break;
 
                     if (countClick == 0)
@@ -597,7 +593,7 @@ namespace ProcessAgent.ClassTools
 
                             for (int i = 0; i < countClick; i++)
                             {
-                                Program.helpers.SimulateClick((Point)point);
+                                Program.helpers.SimulateClick(point);
                                 System.Threading.Thread.Sleep(1000);
                             }
                         }
@@ -622,14 +618,12 @@ namespace ProcessAgent.ClassTools
 
         void ProcessedAI(ref BaseUIBlock block)
         {
-            FlaUI.Core.FindElementEnum findElementEnum = FlaUI.Core.FindElementEnum.IsForeground;
-
             string selectorData = block.Selector.Process.CVData;
 
             AutomationElement element;
             AutomationElement element2 = null;
 
-            if (Program.helpers.WaitFindElement(block, findElementEnum, out element))
+            if (Program.helpers.WaitFindElement(block, FlaUI.Core.FindElementEnum.IsForeground, out element))
             {
                 if (element == null)
                 {
@@ -653,7 +647,7 @@ namespace ProcessAgent.ClassTools
 
                 Point rectcenter = labelRect.Center();
 
-                ClassOCRBase tCapt = null;
+                ClassOCRBase ocr = null;
 
                 string module = "Tesseract";
                 float resize = 1;
@@ -668,10 +662,10 @@ namespace ProcessAgent.ClassTools
 
                 languages = Program.helpers.ValidateOCRLanguages(block.ReplaceLanguages, languages);
 
-                tCapt = ClassOCRBase.GetOCR(module, resize: resize);
-                tCapt.Timeout = 30;
-                tCapt.Initialize();
-                tCapt.SetLanguages(languages);
+                ocr = ClassOCRBase.GetOCR(module, resize: resize);
+                ocr.Timeout = 30;
+                ocr.Initialize();
+                ocr.SetLanguages(languages);
 
                 DataTable dataTable = new DataTable();
 
@@ -759,7 +753,7 @@ namespace ProcessAgent.ClassTools
 
                     int errorCount = 3;
 
-                    while (!tCapt.ParseTsv(imageFilePath))
+                    while (!ocr.ParseTsv(imageFilePath))
                     {
                         errorCount = errorCount - 1;
 
@@ -772,8 +766,8 @@ namespace ProcessAgent.ClassTools
                         return;
                     }
 
-                    tCapt.Result.TrimItems();
-                    tCapt.Result.SortItems(false, false);
+                    ocr.Result.TrimItems();
+                    ocr.Result.SortItems(false, false);
 
                     // tablesCount adds up the tables detected on every page; it is only reported
                     // in the not-found message.
@@ -802,7 +796,7 @@ namespace ProcessAgent.ClassTools
                                 // Cells are placed by their order in the row, not by position, so
                                 // a row with fewer cells fills only the leftmost columns.
                                 int i = 0;
-                                bool val3 = false;
+                                bool rowHasCells = false;
 
                                 foreach (var cell in row.Cells)
                                 {
@@ -813,20 +807,18 @@ namespace ProcessAgent.ClassTools
 
                                     while (table.Rows.Count <= rowi)
                                     {
-                                        string[] row2 = new string[table.Columns.Count];
-                                        for (int k = 0; k < row2.Length; k++) row2[k] = "";
-                                        table.Rows.Add(row2);
+                                        string[] emptyRow = new string[table.Columns.Count];
+                                        for (int k = 0; k < emptyRow.Length; k++) emptyRow[k] = "";
+                                        table.Rows.Add(emptyRow);
                                     }
 
-                                    var tesseractresult = tCapt.Result.GetItemsInRectangle(new Rectangle(cell.X, cell.Y, cell.Width, cell.Height));
-                                    var tesseractresult2 = tesseractresult.GetString();
-                                    table.Rows[rowi].SetField<string>(i, tesseractresult2);
-                                    val3 = true;
+                                    table.Rows[rowi].SetField<string>(i, ocr.Result.GetItemsInRectangle(new Rectangle(cell.X, cell.Y, cell.Width, cell.Height)).GetString());
+                                    rowHasCells = true;
 
                                     i++;
                                 }
 
-                                if (val3)
+                                if (rowHasCells)
                                     rowi++;
                             }
 
@@ -860,9 +852,9 @@ namespace ProcessAgent.ClassTools
                                 }
                             }
 
-                            bool res2 = ClassSystem.MergeDataTables(ref dataTable, table);
+                            bool pagingEnded = ClassSystem.MergeDataTables(ref dataTable, table);
 
-                            if (res2)
+                            if (pagingEnded)
                             {
                                 if (Paths.IsLorrotixTest)
                                     Program.cLog.WriteProcessLog("CollectDataCV: fullequals");
@@ -895,7 +887,7 @@ namespace ProcessAgent.ClassTools
 
                             for (int i = 0; i < countClick; i++)
                             {
-                                Program.helpers.SimulateClick((Point)point);
+                                Program.helpers.SimulateClick(point);
                                 System.Threading.Thread.Sleep(1000);
 
                                 // When MoveCursor is set, the pointer is moved 50 pixels up and
@@ -903,7 +895,7 @@ namespace ProcessAgent.ClassTools
                                 // is not in the next capture.
                                 if (block.MoveCursor != null && block.MoveCursor.Value)
                                 {
-                                    Program.helpers.SimulateMove(new Point((int)point.X - 50, (int)point.Y - 50));
+                                    Program.helpers.SimulateMove(new Point(point.X - 50, point.Y - 50));
                                     System.Threading.Thread.Sleep(1000);
                                 }
                             }
