@@ -17,29 +17,29 @@ namespace BravaRex
             // returned untouched.
             if (dtResult != null)
             {
-                var fromdt = dtResult as System.Data.DataTable;
-                if (fromdt != null)
+                var result = dtResult as System.Data.DataTable;
+                if (result != null)
                 {
-                    var np = dtSource as System.Data.DataTable;
-                    if (np != null)
+                    var source = dtSource as System.Data.DataTable;
+                    if (source != null)
                     {
-                        fromdt.Rows.Clear();
-                        fromdt.Columns.Clear();
+                        result.Rows.Clear();
+                        result.Columns.Clear();
 
-                        foreach (System.Data.DataColumn column in np.Columns)
+                        foreach (System.Data.DataColumn column in source.Columns)
                         {
                             // Only the name and type of each column are copied, so keys, defaults
                             // and expressions are not carried over.
-                            fromdt.Columns.Add(column.ColumnName, column.DataType);
+                            result.Columns.Add(column.ColumnName, column.DataType);
                         }
 
-                        foreach (System.Data.DataRow row in np.Rows)
+                        foreach (System.Data.DataRow row in source.Rows)
                         {
-                            fromdt.ImportRow(row);
+                            result.ImportRow(row);
                         }
 
 
-                        return fromdt;
+                        return result;
                     }
                 }
             }

@@ -270,12 +270,12 @@ namespace BravaRex
                             continue;
                         }
 
-                        string n1 = t[0].ToString().ToUpper();
+                        string word = t[0].ToString().ToUpper();
 
                         if (!firsttext
                             && onlyfirst)
                         {
-                            n1 = t[0].ToString().ToLower();
+                            word = t[0].ToString().ToLower();
                         }
 
                         // Tests the length of the whole text, not of the word, so any one-letter
@@ -283,7 +283,7 @@ namespace BravaRex
                         // string.
                         if (text.Length > 1)
                         {
-                            n1 += t.Substring(1).ToLower();
+                            word += t.Substring(1).ToLower();
                         }
 
                         if (resultstring.Length > 0)
@@ -291,7 +291,7 @@ namespace BravaRex
                             resultstring.Append(' ');
                         }
 
-                        resultstring.Append(n1);
+                        resultstring.Append(word);
                         //
                         firsttext = false;
                     }

@@ -102,14 +102,14 @@ namespace InvokeCode
 
                 // Compiles at most three times; the loop exits early once the cached .lib exists,
                 // so a cached library is reused without compiling.
-                int iattempt = 3;
+                int attempts = 3;
                 while (!System.IO.File.Exists(fileCompiledDll))
                 {
-                    string ss = CompileCodeLocal(fileCompiledDll);
+                    string messageCompiled = CompileCodeLocal(fileCompiledDll);
                     // A non-empty result is a compiler or exception message and ends execution at
                     // once.
-                    if (ss.Length > 0)
-                        return ss;
+                    if (messageCompiled.Length > 0)
+                        return messageCompiled;
 
                     // In some cases, CSharpCompilation generates an extra unnecessary extension DLL, which should be ignored
                     try
@@ -119,8 +119,8 @@ namespace InvokeCode
                     }
                     catch { }
 
-                    iattempt--;
-                    if (iattempt == 0) break;
+                    attempts--;
+                    if (attempts == 0) break;
                 }
                 if (!System.IO.File.Exists(fileCompiledDll))
                     return "Error compile library";
@@ -220,9 +220,9 @@ namespace InvokeCode
                     }
                 }
 
-                var AssBOL = Assembly.GetEntryAssembly();
-                if (AssBOL != null)
-                    AssBOL.GetReferencedAssemblies().ToList().ForEach(a => references.Add(MetadataReference.CreateFromFile(Assembly.Load(a).Location)));
+                var entryAssembly = Assembly.GetEntryAssembly();
+                if (entryAssembly != null)
+                    entryAssembly.GetReferencedAssemblies().ToList().ForEach(a => references.Add(MetadataReference.CreateFromFile(Assembly.Load(a).Location)));
 
                 // Create the compilation
                 using (var ms = new MemoryStream())
@@ -264,10 +264,10 @@ namespace InvokeCode
         {
             foreach (string s in ExcludeLibraries)
             {
-                string sf = s.ToLower();
+                string excluded = s.ToLower();
                 for (int i = 0; i < jsData.Dlls.Count; i++)
                 {
-                    if (jsData.Dlls[i].ToLower().Contains(sf))
+                    if (jsData.Dlls[i].ToLower().Contains(excluded))
                     {
                         jsData.Dlls.RemoveAt(i);
                         i--;
@@ -275,7 +275,7 @@ namespace InvokeCode
                 }
                 for (int i = 0; i < jsData.Namespaces.Count; i++)
                 {
-                    if (jsData.Namespaces[i].ToLower().Contains(sf))
+                    if (jsData.Namespaces[i].ToLower().Contains(excluded))
                     {
                         jsData.Namespaces.RemoveAt(i);
                         i--;
@@ -334,8 +334,8 @@ namespace InvokeCode
             try
             {
                 // Type matching is case-insensitive, so "Int" and "int" are treated the same.
-                string tpv = v.Type.ToLower();
-                if (tpv == "string")
+                string typeName = v.Type.ToLower();
+                if (typeName == "string")
                 {
                     if (ConverterTypedValue.ToString(v, out string s))
                     {
@@ -345,7 +345,7 @@ namespace InvokeCode
                     else return false;
                 }
 
-                if (tpv == "int")
+                if (typeName == "int")
                 {
                     if (ConverterTypedValue.ToInt32(v, out int i))
                     {
@@ -355,7 +355,7 @@ namespace InvokeCode
                     else return false;
                 }
 
-                if (tpv == "bool")
+                if (typeName == "bool")
                 {
                     if (ConverterTypedValue.ToBoolean(v, out bool b))
                     {
@@ -365,7 +365,7 @@ namespace InvokeCode
                     else return false;
                 }
 
-                if (tpv == "float")
+                if (typeName == "float")
                 {
                     if (ConverterTypedValue.ToFloat(v, out float f))
                     {
@@ -375,7 +375,7 @@ namespace InvokeCode
                     else return false;
                 }
 
-                if (tpv == "decimal")
+                if (typeName == "decimal")
                 {
                     if (ConverterTypedValue.ToDecimal(v, out decimal d))
                     {
@@ -385,7 +385,7 @@ namespace InvokeCode
                     else return false;
                 }
 
-                if (tpv == "datatable")
+                if (typeName == "datatable")
                 {
                     if (ConverterTypedValue.ToDataTable(v, out DataTable dt))
                     {
@@ -395,7 +395,7 @@ namespace InvokeCode
                     else return false;
                 }
 
-                if (tpv == "hashtable")
+                if (typeName == "hashtable")
                 {
                     if (ConverterTypedValue.ToHashtable(v, out Hashtable ht))
                     {
@@ -405,7 +405,7 @@ namespace InvokeCode
                     else return false;
                 }
 
-                if (tpv == "list<object>")
+                if (typeName == "list<object>")
                 {
                     if (ConverterTypedValue.ToListObject(v, out List<object> lo))
                     {
@@ -415,7 +415,7 @@ namespace InvokeCode
                     else return false;
                 }
 
-                if (tpv == "list<string>")
+                if (typeName == "list<string>")
                 {
                     if (ConverterTypedValue.ToListString(v, out List<string> ls))
                     {

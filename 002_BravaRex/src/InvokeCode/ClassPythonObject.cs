@@ -264,8 +264,8 @@ namespace InvokeCode
 
                 //References    
                 var sourceString = Microsoft.CodeAnalysis.Text.SourceText.From(code, null);
-                var pd = Microsoft.CodeAnalysis.CSharp.CSharpParseOptions.Default.WithLanguageVersion(Microsoft.CodeAnalysis.CSharp.LanguageVersion.Latest);
-                var syntaxTree = Microsoft.CodeAnalysis.CSharp.SyntaxFactory.ParseSyntaxTree(sourceString, pd);
+                var parseOptions = Microsoft.CodeAnalysis.CSharp.CSharpParseOptions.Default.WithLanguageVersion(Microsoft.CodeAnalysis.CSharp.LanguageVersion.Latest);
+                var syntaxTree = Microsoft.CodeAnalysis.CSharp.SyntaxFactory.ParseSyntaxTree(sourceString, parseOptions);
 
                 //ADD GLOBAL AMBIENTE REFERENCES
                 var references = new List<Microsoft.CodeAnalysis.MetadataReference>();
@@ -657,11 +657,11 @@ namespace InvokeCode
                 // are searched, along with the python* subfolders.
                 if ((pythonPath ?? "").Trim().Length == 0)
                 {
-                    var paths1 = Directory.GetDirectories("/usr/lib", "python*", SearchOption.TopDirectoryOnly);
+                    var pythonFolders = Directory.GetDirectories("/usr/lib", "python*", SearchOption.TopDirectoryOnly);
                     // GetOnlyInt32 keeps only the digits of the file name, so "libpython3.11.so"
                     // becomes 311 and "libpython3.9.so" becomes 39. The sorted key therefore ranks
                     // 3.11 above 3.9, and Last() picks the highest version found.
-                    searchPyPaths.AddRange(paths1);
+                    searchPyPaths.AddRange(pythonFolders);
 
                     // /usr/lib64 may not exist, and Debian keeps libpython in the multiarch folder
                     // (/usr/lib/x86_64-linux-gnu, /usr/lib/aarch64-linux-gnu).
@@ -695,17 +695,17 @@ namespace InvokeCode
                 
 
                 SortedDictionary<int, string> libFiles = new SortedDictionary<int, string>();
-                int __pd = 0;
-                foreach (string pys in searchPyPaths)
+                int listIndex = 0;
+                foreach (string folder in searchPyPaths)
                 {
                     try
                     {
                         // Only shared libraries: a static libpython*.a beside them can not be loaded.
-                        string[] files = Directory.GetFiles(pys, "libpython*.so*", SearchOption.TopDirectoryOnly);
+                        string[] files = Directory.GetFiles(folder, "libpython*.so*", SearchOption.TopDirectoryOnly);
 
                         if (IsLorrotixTest())
                         {
-                            File.WriteAllText(Path.Combine(GetPathWorkData(), jsDataHash + $"_list{__pd++}.txt"), string.Join(";", files));
+                            File.WriteAllText(Path.Combine(GetPathWorkData(), jsDataHash + $"_list{listIndex++}.txt"), string.Join(";", files));
                         }
 
                         foreach (var f in files)
@@ -750,7 +750,7 @@ namespace InvokeCode
         {
             try
             {
-                string vvv = "";
+                string digitText = "";
                 foreach (var v in str)
                 {
                     // Scanning stops at the first 's', so any suffix such as ".so.1" adds no
@@ -760,11 +760,11 @@ namespace InvokeCode
                     {
                         break;
                     }
-                    else if (char.IsDigit(v)) { vvv += v; }
+                    else if (char.IsDigit(v)) { digitText += v; }
                 }
                 // A name with no digits leaves an empty string, Convert throws, and the method
                 // returns 0. The caller skips zero.
-                return Convert.ToInt32(vvv);
+                return Convert.ToInt32(digitText);
             }
             catch
             {

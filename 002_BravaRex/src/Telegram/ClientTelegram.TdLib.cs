@@ -161,13 +161,13 @@ public class CacheItem
     {
         if (_chat != null) return _chat;
         if (_user == null) return null;
-        var res1 = _client.SendWaiter<TdApi.Chat>(new CreatePrivateChat()
+        var chat = _client.SendWaiter<TdApi.Chat>(new CreatePrivateChat()
         {
             UserId = _user.Id,
             Force = true
         });
-        if (res1 == null) return null;
-        if (res1 is TdApi.Chat r)
+        if (chat == null) return null;
+        if (chat is TdApi.Chat r)
         {
             _chat = r;
             return _chat;

@@ -9,15 +9,13 @@ public class ClassProxy
 {
     private static string ToBase64(string value)
     {
-        var _ba = System.Text.Encoding.UTF8.GetBytes(value);
-        return Convert.ToBase64String(_ba);
+        return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(value));
     }
     private static string FromBase64(string value)
     {
         try
         {
-            var _ba = Convert.FromBase64String(value);
-            return System.Text.Encoding.UTF8.GetString(_ba);
+            return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(value));
         }
         catch { }
         return value;
@@ -105,12 +103,12 @@ public class ClassProxy
                     };
                     // Proxy credentials are taken from the user-info part of the proxy URI as
                     // "user:password"; with no colon, authentication stays off.
-                    var sa = x.UserInfo.Split(':');
-                    if (sa.Length >= 2)
+                    var credentials = x.UserInfo.Split(':');
+                    if (credentials.Length >= 2)
                     {
                         result.Authentication = true;
-                        result.Username = sa[0];
-                        result.Password = sa[1];
+                        result.Username = credentials[0];
+                        result.Password = credentials[1];
                     }
                 }
             }

@@ -57,16 +57,16 @@ namespace MaxBotApi.Clients
         /// </summary>
         private long GetCorrectLongParametr(string chkChatId,string except = "The chatId cannot be empty")
         {
-            long rCh = 0;
+            long longChatId = 0;
             if (!String.IsNullOrWhiteSpace(chkChatId))
             {
-                rCh = long.Parse(chkChatId);
+                longChatId = long.Parse(chkChatId);
             }
             else
             {
                 throw new Exception(except);
             }
-            return rCh;
+            return longChatId;
         }
         /// <summary>
         /// Accepts the three body shapes callers may pass. Null yields null, and any other type
@@ -151,16 +151,16 @@ namespace MaxBotApi.Clients
             {
                 // Same check as GetCorrectLongParametr, written inline, with the same message and
                 // exceptions.
-                long rCh = 0;
+                long longChatId = 0;
                 if (!String.IsNullOrWhiteSpace(chatId))
                 {
-                    rCh = long.Parse(chatId);
+                    longChatId = long.Parse(chatId);
                 }
                 else
                 {
                     throw new Exception("The chatId cannot be empty");
                 }
-                return new InvokeResult(((IMaxBotClient)this).GetChatById(rCh));
+                return new InvokeResult(((IMaxBotClient)this).GetChatById(longChatId));
             }
             catch (Exception exp)
             {
@@ -194,8 +194,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).DeleteChat(rCh));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).DeleteChat(longChatId));
             }
             catch (Exception exp)
             {
@@ -207,8 +207,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).SendChatAction(rCh, action));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).SendChatAction(longChatId, action));
             }
             catch (Exception exp)
             {
@@ -219,8 +219,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).GetPinnedMessage(rCh));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).GetPinnedMessage(longChatId));
             }
             catch (Exception exp)
             {
@@ -232,8 +232,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).PinMessage(rCh, messageId, ntfy));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).PinMessage(longChatId, messageId, ntfy));
             }
             catch (Exception exp)
             {
@@ -245,8 +245,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).UnpinMessage(rCh));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).UnpinMessage(longChatId));
             }
             catch (Exception exp)
             {
@@ -258,8 +258,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).GetBotMembership(rCh));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).GetBotMembership(longChatId));
             }
             catch (Exception exp)
             {
@@ -270,8 +270,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).RemoveBotFrom(rCh));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).RemoveBotFrom(longChatId));
             }
             catch (Exception exp)
             {
@@ -283,8 +283,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).GetChatAdmins(rCh));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).GetChatAdmins(longChatId));
             }
             catch (Exception exp)
             {
@@ -295,16 +295,16 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
+                long longChatId = GetCorrectLongParametr(chatId);
                 // A separate message so the error names the user id, not the chat id.
-                long rUsId = GetCorrectLongParametr(userId,"The User Id cannot be empty");
+                long longUserId = GetCorrectLongParametr(userId,"The User Id cannot be empty");
                 // Blank permissions return an error without calling the client.
                 if (!String.IsNullOrWhiteSpace(permissions))
                 {
                     // Split on commas with no trimming and no removal of empty entries. "read,
                     // write" gives "read" and " write", and "a,,b" includes an empty string.
                     List<string> listPerm = permissions.Split(',').ToList();
-                    return new InvokeResult(((IMaxBotClient)this).AddChatAdmin(rCh, rUsId, listPerm));
+                    return new InvokeResult(((IMaxBotClient)this).AddChatAdmin(longChatId, longUserId, listPerm));
                 }
                 else
                     return new InvokeResult("Permissions cannot be empty") { IsError = true };
@@ -319,9 +319,9 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                long rUsId = GetCorrectLongParametr(userId, "The User Id cannot be empty");
-                return new InvokeResult(((IMaxBotClient)this).RemoveChatAdmin(rCh, rUsId));
+                long longChatId = GetCorrectLongParametr(chatId);
+                long longUserId = GetCorrectLongParametr(userId, "The User Id cannot be empty");
+                return new InvokeResult(((IMaxBotClient)this).RemoveChatAdmin(longChatId, longUserId));
             }
             catch (Exception exp)
             {
@@ -332,7 +332,7 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
+                long longChatId = GetCorrectLongParametr(chatId);
                 long? long_marker = null;
                 if (!String.IsNullOrWhiteSpace(marker))
                     long_marker = GetCorrectLongParametr(marker);
@@ -340,7 +340,7 @@ namespace MaxBotApi.Clients
                 // A null userIds list stays null. One non-numeric entry fails the whole call, and
                 // no partial list is sent.
                 var longUserIds = userIds?.Select(s => long.Parse(s)).ToList();
-                return new InvokeResult(((IMaxBotClient)this).GetChatMembers(rCh, longUserIds, count, long_marker));
+                return new InvokeResult(((IMaxBotClient)this).GetChatMembers(longChatId, longUserIds, count, long_marker));
             }
             catch (Exception exp)
             {
@@ -352,11 +352,11 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
+                long longChatId = GetCorrectLongParametr(chatId);
                 // Same conversion as in MaxGetChatMembers; an empty list is passed on as an empty
                 // list.
                 var longUserIds = userIds?.Select(s => long.Parse(s)).ToList();
-                return new InvokeResult(((IMaxBotClient)this).AddChatMember(rCh, longUserIds));
+                return new InvokeResult(((IMaxBotClient)this).AddChatMember(longChatId, longUserIds));
             }
             catch (Exception exp)
             {
@@ -368,9 +368,9 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                long rUsId = GetCorrectLongParametr(userId, "The User Id cannot be empty");
-                return new InvokeResult(((IMaxBotClient)this).RemoveChatMembers(rCh, rUsId, block));
+                long longChatId = GetCorrectLongParametr(chatId);
+                long longUserId = GetCorrectLongParametr(userId, "The User Id cannot be empty");
+                return new InvokeResult(((IMaxBotClient)this).RemoveChatMembers(longChatId, longUserId, block));
             }
             catch (Exception exp)
             {
@@ -431,8 +431,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);
-                return new InvokeResult(((IMaxBotClient)this).GetMessagesByPeriod(rCh, start, end, count));
+                long longChatId = GetCorrectLongParametr(chatId);
+                return new InvokeResult(((IMaxBotClient)this).GetMessagesByPeriod(longChatId, start, end, count));
             }
             catch (Exception exp)
             {
@@ -444,8 +444,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(userId);                
-                return new InvokeResult(((IMaxBotClient)this).SendMessageToUser(rCh, body));
+                long longChatId = GetCorrectLongParametr(userId);                
+                return new InvokeResult(((IMaxBotClient)this).SendMessageToUser(longChatId, body));
             }
             catch (Exception exp)
             {
@@ -457,8 +457,8 @@ namespace MaxBotApi.Clients
         {
             try
             {
-                long rCh = GetCorrectLongParametr(chatId);                
-                return new InvokeResult(((IMaxBotClient)this).SendMessageToChat(rCh, body));
+                long longChatId = GetCorrectLongParametr(chatId);                
+                return new InvokeResult(((IMaxBotClient)this).SendMessageToChat(longChatId, body));
             }
             catch (Exception exp)
             {
