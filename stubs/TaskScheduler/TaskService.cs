@@ -1,7 +1,8 @@
 // Stand-in for Windows' Task Scheduler service (the TaskScheduler package only talks to it over
 // COM, which is not here): the members the installer calls. Each registered task is recorded as a
 // text file <name>.task in TaskService.TasksFolder and deleted from there on request. It adds to
-// the first commit's fragment of this namespace only what that lacks.
+// the installer's own part of this namespace (src/Microsoft/Win32/TaskScheduler) only what that
+// lacks.
 using System;
 using System.Collections.Generic;
 using System.IO;

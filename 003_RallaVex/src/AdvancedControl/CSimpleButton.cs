@@ -299,8 +299,8 @@ namespace AdvancedControl
             // Text becomes a line break.
             if (Text.Length != 0)
             {
-                string temp = Text.Replace("/n", Environment.NewLine);
-                SizeF sizef = e.Graphics.MeasureString(temp, Font);
+                string text = Text.Replace("/n", Environment.NewLine);
+                SizeF sizef = e.Graphics.MeasureString(text, Font);
                 left = 0;
                 top = 0;
                 switch (TextAlign)
@@ -344,7 +344,7 @@ namespace AdvancedControl
                         top = this.Height - 3 - (int)sizef.Height;
                         break;
                 }
-                e.Graphics.DrawString(temp, Font, new SolidBrush(ForeColor), left, top);
+                e.Graphics.DrawString(text, Font, new SolidBrush(ForeColor), left, top);
             }
         }
 

@@ -169,8 +169,8 @@ namespace RallaVex
         {
             value = value.ToUpper().Trim();
             if (!value.StartsWith("0X")) return value;
-            int level = 0;
-            return int.TryParse(value.Substring(2), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.CurrentCulture, out level) ? level.ToString() : value;
+            int number = 0;
+            return int.TryParse(value.Substring(2), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.CurrentCulture, out number) ? number.ToString() : value;
         }
 
         internal static string ToString(DateTime dateTime)
@@ -296,11 +296,11 @@ namespace RallaVex
         /// Joins with the delimiter and then drops the one trailing delimiter. An empty list gives
         /// "".
         /// </summary>
-        internal static string ToString(string[] list, char deliver)
+        internal static string ToString(string[] list, char delimiter)
         {
             StringBuilder builder = new StringBuilder();
             foreach (string value in list)
-                builder.Append(value + deliver.ToString());
+                builder.Append(value + delimiter.ToString());
             if (builder.Length > 0)
                 builder.Remove(builder.Length - 1, 1);
             return builder.ToString();
@@ -330,31 +330,31 @@ namespace RallaVex
             } catch { }
         }
 
-        internal static string ToString(byte[] list, char deliver)
+        internal static string ToString(byte[] list, char delimiter)
         {
             StringBuilder builder = new StringBuilder();
             foreach (var value in list)
-                builder.Append(value.ToString() + deliver.ToString());
+                builder.Append(value.ToString() + delimiter.ToString());
             if (builder.Length > 0)
                 builder.Remove(builder.Length - 1, 1);
             return builder.ToString();
         }
 
-        internal static string ToString(bool[] list, char deliver)
+        internal static string ToString(bool[] list, char delimiter)
         {
             StringBuilder builder = new StringBuilder();
             foreach (var value in list)
-                builder.Append(value.ToString() + deliver.ToString());
+                builder.Append(value.ToString() + delimiter.ToString());
             if (builder.Length > 0)
                 builder.Remove(builder.Length - 1, 1);
             return builder.ToString();
         }
                 
-        internal static string ToString(float[] list, char deliver)
+        internal static string ToString(float[] list, char delimiter)
         {
             StringBuilder builder = new StringBuilder();
             foreach (var value in list)
-                builder.Append(value.ToString() + deliver.ToString());
+                builder.Append(value.ToString() + delimiter.ToString());
             if (builder.Length > 0)
                 builder.Remove(builder.Length - 1, 1);
             return builder.ToString();
@@ -364,13 +364,13 @@ namespace RallaVex
         /// Joins at most maxcount items. A maxcount of 0 or less never equals the count, so all
         /// items are joined.
         /// </summary>
-        internal static string ToString(byte[] list, char deliver, int maxcount)
+        internal static string ToString(byte[] list, char delimiter, int maxcount)
         {
             StringBuilder builder = new StringBuilder();
             int count = 0;
             foreach (var value in list)
             {
-                builder.Append(value.ToString() + deliver.ToString());
+                builder.Append(value.ToString() + delimiter.ToString());
                 count++;
                 if (count == maxcount)
                     break;
@@ -380,13 +380,13 @@ namespace RallaVex
             return builder.ToString();
         }
 
-        internal static string ToString(float[] list, char deliver, int maxcount)
+        internal static string ToString(float[] list, char delimiter, int maxcount)
         {
             StringBuilder builder = new StringBuilder();
             int count = 0;
             foreach (var value in list)
             {
-                builder.Append(value.ToString() + deliver.ToString());
+                builder.Append(value.ToString() + delimiter.ToString());
                 count++;
                 if (count == maxcount)
                     break;
@@ -427,10 +427,10 @@ namespace RallaVex
             }
         }
 
-        internal static string[] ToStringArray(string value, char deliver)
+        internal static string[] ToStringArray(string value, char delimiter)
         {
             List<string> list = new List<string>();
-            string[] vals = value.Split(deliver);
+            string[] vals = value.Split(delimiter);
             foreach (string val in vals) list.Add(val);
             return list.ToArray();
         }
@@ -617,10 +617,10 @@ namespace RallaVex
         /// <summary>
         /// Empty items are skipped, so "1,,2" gives [1,2].
         /// </summary>
-        internal static byte[] ToByteArray(string value, char deliver)
+        internal static byte[] ToByteArray(string value, char delimiter)
         {
             List<byte> list = new List<byte>();
-            string[] vals = value.Split(deliver);
+            string[] vals = value.Split(delimiter);
             foreach (var item in vals)
                 if (item.Length > 0)
                 {
@@ -630,10 +630,10 @@ namespace RallaVex
 
         }
 
-        internal static bool[] ToBooleanArray(string value, char deliver)
+        internal static bool[] ToBooleanArray(string value, char delimiter)
         {
             List<bool> list = new List<bool>();
-            string[] vals = value.Split(deliver);
+            string[] vals = value.Split(delimiter);
             foreach (var item in vals)
                 if (item.Length > 0)
                 {
@@ -642,10 +642,10 @@ namespace RallaVex
             return list.ToArray();
         }
 
-        internal static float[] ToFloatArray(string value, char deliver)
+        internal static float[] ToFloatArray(string value, char delimiter)
         {
             List<float> list = new List<float>();
-            string[] vals = value.Split(deliver);
+            string[] vals = value.Split(delimiter);
             foreach (var item in vals)
                 if (item.Length > 0)
                 {
@@ -654,10 +654,10 @@ namespace RallaVex
             return list.ToArray();
         }
 
-        internal static int[] ToInt32Array(string value, char deliver)
+        internal static int[] ToInt32Array(string value, char delimiter)
         {
             List<int> list = new List<int>();
-            string[] vals = value.Split(deliver);
+            string[] vals = value.Split(delimiter);
             foreach (var item in vals)
                 if (item.Length > 0)
                 {
@@ -666,10 +666,10 @@ namespace RallaVex
             return list.ToArray();
         }
 
-        internal static short[] ToInt16Array(string value, char deliver)
+        internal static short[] ToInt16Array(string value, char delimiter)
         {
             List<short> list = new List<short>();
-            string[] vals = value.Split(deliver);
+            string[] vals = value.Split(delimiter);
             foreach (var item in vals)
                 if (item.Length > 0)
                 {
@@ -703,13 +703,13 @@ namespace RallaVex
         /// <summary>
         /// Each value is narrowed to float before formatting, so precision beyond float is lost.
         /// </summary>
-        internal static string ToString(double[] list, char deliver)
+        internal static string ToString(double[] list, char delimiter)
         {
             StringBuilder builder = new StringBuilder();
             foreach (var v in list)
             {
                 var value = (float)v;
-                builder.Append(value.ToString() + deliver.ToString());
+                builder.Append(value.ToString() + delimiter.ToString());
             }
             if (builder.Length > 0)
                 builder.Remove(builder.Length - 1, 1);
@@ -735,13 +735,13 @@ namespace RallaVex
             }
         }
 
-        internal static string ToString(short[] list, char deliver, int maxcount)
+        internal static string ToString(short[] list, char delimiter, int maxcount)
         {
             StringBuilder builder = new StringBuilder();
             int count = 0;
             foreach (var value in list)
             {
-                builder.Append(value.ToString() + deliver.ToString());
+                builder.Append(value.ToString() + delimiter.ToString());
                 count++;
                 if (count == maxcount)
                     break;
@@ -751,13 +751,13 @@ namespace RallaVex
             return builder.ToString();
         }
 
-        internal static string ToString(int[] list, char deliver, int maxcount)
+        internal static string ToString(int[] list, char delimiter, int maxcount)
         {
             StringBuilder builder = new StringBuilder();
             int count = 0;
             foreach (var value in list)
             {
-                builder.Append(value.ToString() + deliver.ToString());
+                builder.Append(value.ToString() + delimiter.ToString());
                 count++;
                 if (count == maxcount)
                     break;
@@ -773,22 +773,22 @@ namespace RallaVex
         /// </summary>
         internal static int Proporcien(int x1, int x, int x2, int y1, int y2)
         {
-            var val1 = x2 - x1;
-            var val2 = x - x1;
-            if (val1 == 0) return y1;
-            int val3 = (y2 - y1) * val2 / val1;
-            val3 += y1;
-            return val3;
+            var span = x2 - x1;
+            var offset = x - x1;
+            if (span == 0) return y1;
+            int result = (y2 - y1) * offset / span;
+            result += y1;
+            return result;
         }
 
         internal static float Proporcien(float x1, float x, float x2, float y1, float y2)
         {
-            var val1 = x2 - x1;
-            var val2 = x - x1;
-            if (val1 == 0) return y1;
-            float val3 = (y2 - y1) * (val2 / val1);
-            val3 += y1;
-            return val3;
+            var span = x2 - x1;
+            var offset = x - x1;
+            if (span == 0) return y1;
+            float result = (y2 - y1) * (offset / span);
+            result += y1;
+            return result;
         }
 
         internal static float Lerp(float value1, float value2, float amount)
@@ -906,11 +906,11 @@ namespace RallaVex
             return node.InnerText;
         }
 
-        internal static string ToString(List<string> list, char deliver)
+        internal static string ToString(List<string> list, char delimiter)
         {
             StringBuilder builder = new StringBuilder();
             foreach (var value in list)
-                builder.Append(value + deliver.ToString());
+                builder.Append(value + delimiter.ToString());
             if (builder.Length > 0)
                 builder.Remove(builder.Length - 1, 1);
             return builder.ToString();
