@@ -319,29 +319,29 @@ namespace SAPhelpers
 
                 int indSesS = 0, indSesE = 0, indWndS = 0, indWndE = 0;
 
-                bool sesFound = true, wndFound = true;
+                bool anySession = true, anyWindow = true;
 
                 if (int.TryParse(ses_index, out val_ses))
                 {
                     indSesS = val_ses;
-                    sesFound = false;
+                    anySession = false;
                 }
 
                 if (int.TryParse(wnd_index, out val_wnd))
                 {
                     indWndS = val_wnd;
-                    wndFound = false;
+                    anyWindow = false;
                 }
                     
 
                 int count_ses = GetSessionCount();
-                SAPFEWSELib.GuiComponent obj = null;
+                SAPFEWSELib.GuiComponent component = null;
 
                 for (indSesE = indSesS; indSesE < count_ses; indSesE++)
                 {
                     if (GetSession(indSesE))
                     {
-                        if (wndFound) indWndS = 0;
+                        if (anyWindow) indWndS = 0;
 
                         int count_wnd = GetWindowCount();
                         for (indWndE = indWndS; indWndE < count_wnd; indWndE++)
@@ -350,30 +350,30 @@ namespace SAPhelpers
                             {
                                 try
                                 {
-                                    string mainid_ = CorrectId(mainid, indSesE, indWndE);
-                                    obj = Window.FindById(mainid_, System.Type.Missing);
+                                    string correctedId = CorrectId(mainid, indSesE, indWndE);
+                                    component = Window.FindById(correctedId, System.Type.Missing);
                                 }
                                 catch { }
                             }
                             
-                            if (obj != null) break;
+                            if (component != null) break;
 
-                            if (!wndFound) break;
+                            if (!anyWindow) break;
                         }
                     }
 
-                    if (obj != null) break;
-                    if (!sesFound) break;
+                    if (component != null) break;
+                    if (!anySession) break;
                 }
 
-                if (obj == null) return null;
+                if (component == null) return null;
                 
                 for (int i = 0; i < id_strs.Count; i++)
                 {
                     id_strs[i] = CorrectId(id_strs[i], indSesE, indWndE);
                 }
 
-                SAPBase sapElement = SAPBase.New(Window, obj);
+                SAPBase sapElement = SAPBase.New(Window, component);
 
                 if (id_strs.Count > 0)
                     sapElement = sapElement.FromId(id_strs.ToArray());

@@ -78,12 +78,12 @@ namespace SAPhelpers
                         return null;
                     }
 
-                    int num = int.Parse($"{parameters[0]}");
+                    int column = int.Parse($"{parameters[0]}");
                     int rowindex = int.Parse($"{parameters[1]}");
                     SAPFEWSELib.GuiTableRow guiTableRow = (SAPFEWSELib.GuiTableRow)Base.Rows.ElementAt(rowindex);
-                    SAPBase sAPBase = SAPBase.New(Window, guiTableRow.ElementAt(num));
-                    Rectangle rectangle2 = sAPBase.Interop.ClientRectangle();
-                    return CaptureThumbImage(rectangle, new Point(rectangle2.X + rectangle2.Width / 2, rectangle2.Y + rectangle2.Height / 2));
+                    SAPBase cell = SAPBase.New(Window, guiTableRow.ElementAt(column));
+                    Rectangle cellRectangle = cell.Interop.ClientRectangle();
+                    return CaptureThumbImage(rectangle, new Point(cellRectangle.X + cellRectangle.Width / 2, cellRectangle.Y + cellRectangle.Height / 2));
                 }
 
                 return base.CaptureThumbImage(actionname, parameters);
@@ -103,26 +103,26 @@ namespace SAPhelpers
         {
             try
             {
-                int num = int.Parse(ids[1]);
+                int index = int.Parse(ids[1]);
                 if (ids[0] == "Column")
                 {
-                    SAPFEWSELib.GuiTableColumn guiTableColumn = Base.Columns.ElementAt(num) as SAPFEWSELib.GuiTableColumn;
+                    SAPFEWSELib.GuiTableColumn guiTableColumn = Base.Columns.ElementAt(index) as SAPFEWSELib.GuiTableColumn;
                     if (guiTableColumn != null)
                     {
                         return new SAPTableColumn(this, guiTableColumn)
                         {
-                            Index = num
+                            Index = index
                         };
                     }
                 }
                 else if (ids[0] == "Row")
                 {
-                    SAPFEWSELib.GuiTableRow guiTableRow = Base.Rows.ElementAt(num) as SAPFEWSELib.GuiTableRow;
+                    SAPFEWSELib.GuiTableRow guiTableRow = Base.Rows.ElementAt(index) as SAPFEWSELib.GuiTableRow;
                     if (guiTableRow != null)
                     {
                         return new SAPTableRow(this, guiTableRow)
                         {
-                            Index = num
+                            Index = index
                         };
                     }
                 }
@@ -161,36 +161,33 @@ namespace SAPhelpers
                 return new int[0];
             }
 
-            HashSet<int> hashSet = new HashSet<int>();
-            string[] array = rangeString.Split(new char[1]
+            HashSet<int> rows = new HashSet<int>();
+            string[] pieces = rangeString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string piece in pieces)
             {
-                ','
-            }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (string text in array)
-            {
-                string text2 = text.Trim();
-                if (text2.Contains("-"))
+                string trimmed = piece.Trim();
+                if (trimmed.Contains("-"))
                 {
                     // A leading minus also reaches this branch, so "-4" splits into three parts
                     // and is dropped rather than read as a negative number.
-                    string[] array2 = text2.Split('-');
-                    if (array2.Length == 2 && int.TryParse(array2[0], out var result) && int.TryParse(array2[1], out var result2))
+                    string[] bounds = trimmed.Split('-');
+                    if (bounds.Length == 2 && int.TryParse(bounds[0], out var first) && int.TryParse(bounds[1], out var second))
                     {
-                        int num = Math.Min(result, result2);
-                        int num2 = Math.Max(result, result2);
-                        for (int j = num; j <= num2; j++)
+                        int from = Math.Min(first, second);
+                        int to = Math.Max(first, second);
+                        for (int j = from; j <= to; j++)
                         {
-                            hashSet.Add(j);
+                            rows.Add(j);
                         }
                     }
                 }
-                else if (int.TryParse(text2, out var result3))
+                else if (int.TryParse(trimmed, out var row))
                 {
-                    hashSet.Add(result3);
+                    rows.Add(row);
                 }
             }
 
-            return hashSet.OrderBy((int x) => x).ToArray();
+            return rows.OrderBy(x => x).ToArray();
         }
 
         /// <summary>
@@ -205,40 +202,40 @@ namespace SAPhelpers
                 return;
             }
 
-            int num = RowCount();
+            int rowCount = RowCount();
             int visibleRowCount = tableComponent.VisibleRowCount;
             string id = tableComponent.Id;
             bool isBase = tableComponent == Base;
-            foreach (int num2 in rowIndices)
+            foreach (int row in rowIndices)
             {
                 // Scrolling moves the requested row to the top of the window. For example, with
                 // Position 0 and 8 visible rows, row 12 sets Position to 12 and its offset becomes
                 // 0.
-                if (num2 < tableComponent.VerticalScrollbar.Position || num2 >= tableComponent.VerticalScrollbar.Position + tableComponent.VisibleRowCount)
+                if (row < tableComponent.VerticalScrollbar.Position || row >= tableComponent.VerticalScrollbar.Position + tableComponent.VisibleRowCount)
                 {
-                    tableComponent.VerticalScrollbar.Position = num2;
+                    tableComponent.VerticalScrollbar.Position = row;
                     // After a scroll the old table reference no longer reflects the new window.
                     // The control is looked up again by id, for Base too when it is this table,
                     // and the pause gives the GUI time to redraw.
-                    tableComponent = ResetTblCntrol(id);
+                    tableComponent = ResetTableControl(id);
                     if (isBase) Base = tableComponent;
                     Thread.Sleep(100);
                 }
 
-                int num3 = num2 - tableComponent.VerticalScrollbar.Position;
+                int offset = row - tableComponent.VerticalScrollbar.Position;
                 try
                 {
                     // Row selection goes through late binding first. If that fails, it falls back
                     // to setting Selected by reflection on the cell in column 0, and any failure
                     // there is ignored.
-                    dynamic val = tableComponent.Rows.Item(num3);
-                    val.Selected = true;
+                    dynamic tableRow = tableComponent.Rows.Item(offset);
+                    tableRow.Selected = true;
                 }
                 catch
                 {
                     try
                     {
-                        object cell = tableComponent.GetCell(num3, 0);
+                        object cell = tableComponent.GetCell(offset, 0);
                         cell.GetType().InvokeMember("Selected", BindingFlags.SetProperty, null, cell, new object[1]
                         {
                             true
@@ -335,33 +332,32 @@ namespace SAPhelpers
                 return;
             }
 
-            HashSet<string> hashSet = new HashSet<string>(table.Rows.Count);
-            List<DataRow> list = new List<DataRow>(table.Rows.Count / 10);
-            int[] array = ((comparisonColumns != null && comparisonColumns.Length != 0) ? comparisonColumns : Enumerable.Range(0, table.Columns.Count).ToArray());
+            HashSet<string> keys = new HashSet<string>(table.Rows.Count);
+            List<DataRow> duplicates = new List<DataRow>(table.Rows.Count / 10);
+            int[] columns = ((comparisonColumns != null && comparisonColumns.Length != 0) ? comparisonColumns : Enumerable.Range(0, table.Columns.Count).ToArray());
             foreach (DataRow row in table.Rows)
             {
-                StringBuilder stringBuilder = new StringBuilder(256);
-                int[] array2 = array;
-                foreach (int num in array2)
+                StringBuilder keyBuilder = new StringBuilder(256);
+                foreach (int column in columns)
                 {
-                    object obj = row[num];
+                    object cellValue = row[column];
                     // Null and DBNull share one marker so that both compare equal to each other.
                     // The '|' separator keeps values from running into one another, so "a","bc"
                     // and "ab","c" give different keys.
-                    string value = ((obj != null && !(obj is DBNull)) ? obj.ToString() : "‹null›");
-                    stringBuilder.Append(value).Append('|');
+                    string value = ((cellValue != null && !(cellValue is DBNull)) ? cellValue.ToString() : "‹null›");
+                    keyBuilder.Append(value).Append('|');
                 }
 
-                string item = stringBuilder.ToString();
-                if (!hashSet.Add(item))
+                string key = keyBuilder.ToString();
+                if (!keys.Add(key))
                 {
-                    list.Add(row);
+                    duplicates.Add(row);
                 }
             }
 
-            foreach (DataRow item2 in list)
+            foreach (DataRow duplicate in duplicates)
             {
-                table.Rows.Remove(item2);
+                table.Rows.Remove(duplicate);
             }
 
             // Rows are collected first and removed after the loop because the row collection
@@ -377,113 +373,113 @@ namespace SAPhelpers
         {
             try
             {
-                int num = ColumnCount();
+                int columnCount = ColumnCount();
                 DataTable dataTable = new DataTable();
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < columnCount; i++)
                 {
                     // A random name is used when a title cannot be read. A repeated title gets "_"
                     // and the column index appended until it is unique, because DataTable rejects
                     // duplicate column names.
-                    string text = Guid.NewGuid().ToString().Replace("-", "");
+                    string columnName = Guid.NewGuid().ToString().Replace("-", "");
                     if (TryGetColumnText(i, out var value))
                     {
-                        text = value;
+                        columnName = value;
                     }
 
-                    while (dataTable.Columns.Contains(text))
+                    while (dataTable.Columns.Contains(columnName))
                     {
-                        text = text + "_" + i;
+                        columnName = columnName + "_" + i;
                     }
 
-                    dataTable.Columns.Add(text, typeof(string));
+                    dataTable.Columns.Add(columnName, typeof(string));
                 }
 
-                int num2 = RowCount();
-                int num3 = Base.VisibleRowCount;
+                int rowCount = RowCount();
+                int pageSize = Base.VisibleRowCount;
                 // Falls back to a page of 10 when the control reports no visible rows, so the
                 // outer loop still advances.
-                if (num3 <= 0)
+                if (pageSize <= 0)
                 {
-                    num3 = 10;
+                    pageSize = 10;
                 }
 
-                int num4 = 0;
+                int blankRows = 0;
                 string id = Base.Id;
-                for (int j = 0; j < num2; j += num3)
+                for (int j = 0; j < rowCount; j += pageSize)
                 {
                     Base.VerticalScrollbar.Position = j;
                     // The control is looked up again after every scroll so that cell reads see the
                     // new page. The half-second pause gives the page time to load.
-                    Base = ResetTblCntrol(id);
+                    Base = ResetTableControl(id);
                     Thread.Sleep(500);
                     // The scrollbar may clamp the last scroll, so the window can start above row
-                    // j; num6 is row j's offset in the window.
-                    int num6 = j - Base.VerticalScrollbar.Position;
-                    int num5 = Math.Min(num3, num2 - j);
-                    for (int k = 0; k < num5; k++)
+                    // j; offset is row j's offset in the window.
+                    int offset = j - Base.VerticalScrollbar.Position;
+                    int pageRows = Math.Min(pageSize, rowCount - j);
+                    for (int k = 0; k < pageRows; k++)
                     {
-                        string[] array = new string[num];
-                        bool flag = true;
-                        for (int l = 0; l < num; l++)
+                        string[] cells = new string[columnCount];
+                        bool isBlank = true;
+                        for (int l = 0; l < columnCount; l++)
                         {
-                            // num6 + k is relative to the visible window, because GetCell
+                            // offset + k is relative to the visible window, because GetCell
                             // addresses visible rows only.
-                            TryGetCellValue(l, num6 + k, out var value2);
-                            array[l] = value2 ?? string.Empty;
-                            if (!string.IsNullOrWhiteSpace(value2))
+                            TryGetCellValue(l, offset + k, out var cellText);
+                            cells[l] = cellText ?? string.Empty;
+                            if (!string.IsNullOrWhiteSpace(cellText))
                             {
-                                flag = false;
+                                isBlank = false;
                             }
                         }
 
                         // Two blank rows in a row are taken as the end of the data and stop the
                         // export, even mid-page. A single blank row is kept, and any non-blank row
                         // resets the count.
-                        if (flag)
+                        if (isBlank)
                         {
-                            num4++;
-                            if (num4 >= 2)
+                            blankRows++;
+                            if (blankRows >= 2)
                             {
                                 break;
                             }
                         }
                         else
                         {
-                            num4 = 0;
+                            blankRows = 0;
                         }
 
                         // A row identical to the row just appended is skipped. RemoveDuplicateRows
                         // then also removes non-adjacent repeats.
-                        bool flag2 = false;
+                        bool isRepeat = false;
                         if (dataTable.Rows.Count > 0)
                         {
-                            DataRow dataRow = dataTable.Rows[dataTable.Rows.Count - 1];
-                            bool flag3 = true;
-                            for (int m = 0; m < num; m++)
+                            DataRow lastRow = dataTable.Rows[dataTable.Rows.Count - 1];
+                            bool sameAsLast = true;
+                            for (int m = 0; m < columnCount; m++)
                             {
-                                if (dataRow[m]?.ToString() != array[m])
+                                if (lastRow[m]?.ToString() != cells[m])
                                 {
-                                    flag3 = false;
+                                    sameAsLast = false;
                                     break;
                                 }
                             }
 
-                            flag2 = flag3;
+                            isRepeat = sameAsLast;
                         }
 
-                        if (!flag2)
+                        if (!isRepeat)
                         {
-                            DataRow dataRow2 = dataTable.NewRow();
-                            for (int n = 0; n < num; n++)
+                            DataRow newRow = dataTable.NewRow();
+                            for (int n = 0; n < columnCount; n++)
                             {
-                                dataRow2[n] = array[n];
+                                newRow[n] = cells[n];
                             }
 
-                            dataTable.Rows.Add(dataRow2);
+                            dataTable.Rows.Add(newRow);
                         }
                     }
 
-                    if (num4 >= 2)
+                    if (blankRows >= 2)
                     {
                         break;
                     }
@@ -499,10 +495,9 @@ namespace SAPhelpers
             }
         }
 
-        private SAPFEWSELib.GuiTableControl ResetTblCntrol(string id)
+        private SAPFEWSELib.GuiTableControl ResetTableControl(string id)
         {
-            object obj = Window.FindById(id);
-            return obj as SAPFEWSELib.GuiTableControl;
+            return Window.FindById(id) as SAPFEWSELib.GuiTableControl;
         }
 
         /// <summary>
@@ -618,9 +613,8 @@ namespace SAPhelpers
             try
             {
                 SAPFEWSELib.GuiTableRow guiTableRow = (SAPFEWSELib.GuiTableRow)Base.Rows.ElementAt(row);
-                SAPBase sAPBase = SAPBase.New(Window, guiTableRow.ElementAt(column));
-                ISAPText iSAPText = (ISAPText)sAPBase;
-                return iSAPText.GetText();
+                ISAPText cell = (ISAPText)SAPBase.New(Window, guiTableRow.ElementAt(column));
+                return cell.GetText();
             }
             catch (Exception ex)
             {
@@ -653,9 +647,8 @@ namespace SAPhelpers
             try
             {
                 SAPFEWSELib.GuiTableRow guiTableRow = (SAPFEWSELib.GuiTableRow)Base.Rows.ElementAt(row);
-                SAPBase sAPBase = SAPBase.New(Window, guiTableRow.ElementAt(column));
-                ISAPText iSAPText = (ISAPText)sAPBase;
-                iSAPText.SetText(value);
+                ISAPText cell = (ISAPText)SAPBase.New(Window, guiTableRow.ElementAt(column));
+                cell.SetText(value);
             }
             catch (Exception ex)
             {
@@ -726,21 +719,21 @@ namespace SAPhelpers
         {
             try
             {
-                int num = Base.HorizontalScrollbar.Position;
-                int num2 = Base.HorizontalScrollbar.PageSize / 2;
-                if (num2 <= 0)
+                int position = Base.HorizontalScrollbar.Position;
+                int step = Base.HorizontalScrollbar.PageSize / 2;
+                if (step <= 0)
                 {
-                    num2 = 1;
+                    step = 1;
                 }
 
-                num -= num2;
-                if (num < Base.HorizontalScrollbar.Minimum)
+                position -= step;
+                if (position < Base.HorizontalScrollbar.Minimum)
                 {
-                    num = Base.HorizontalScrollbar.Minimum;
+                    position = Base.HorizontalScrollbar.Minimum;
                 }
 
-                Base.HorizontalScrollbar.Position = num;
-                return num;
+                Base.HorizontalScrollbar.Position = position;
+                return position;
             }
             catch
             {
@@ -752,21 +745,21 @@ namespace SAPhelpers
         {
             try
             {
-                int num = Base.HorizontalScrollbar.Position;
-                int num2 = Base.HorizontalScrollbar.PageSize / 2;
-                if (num2 <= 0)
+                int position = Base.HorizontalScrollbar.Position;
+                int step = Base.HorizontalScrollbar.PageSize / 2;
+                if (step <= 0)
                 {
-                    num2 = 1;
+                    step = 1;
                 }
 
-                num += num2;
-                if (num > Base.HorizontalScrollbar.Maximum)
+                position += step;
+                if (position > Base.HorizontalScrollbar.Maximum)
                 {
-                    num = Base.HorizontalScrollbar.Maximum;
+                    position = Base.HorizontalScrollbar.Maximum;
                 }
 
-                Base.HorizontalScrollbar.Position = num;
-                return num;
+                Base.HorizontalScrollbar.Position = position;
+                return position;
             }
             catch
             {
@@ -814,21 +807,21 @@ namespace SAPhelpers
         {
             try
             {
-                int num = Base.VerticalScrollbar.Position;
-                int num2 = Base.VerticalScrollbar.PageSize / 2;
-                if (num2 <= 0)
+                int position = Base.VerticalScrollbar.Position;
+                int step = Base.VerticalScrollbar.PageSize / 2;
+                if (step <= 0)
                 {
-                    num2 = 1;
+                    step = 1;
                 }
 
-                num -= num2;
-                if (num < Base.VerticalScrollbar.Minimum)
+                position -= step;
+                if (position < Base.VerticalScrollbar.Minimum)
                 {
-                    num = Base.VerticalScrollbar.Minimum;
+                    position = Base.VerticalScrollbar.Minimum;
                 }
 
-                Base.VerticalScrollbar.Position = num;
-                return num;
+                Base.VerticalScrollbar.Position = position;
+                return position;
             }
             catch
             {
@@ -840,21 +833,21 @@ namespace SAPhelpers
         {
             try
             {
-                int num = Base.VerticalScrollbar.Position;
-                int num2 = Base.VerticalScrollbar.PageSize / 2;
-                if (num2 <= 0)
+                int position = Base.VerticalScrollbar.Position;
+                int step = Base.VerticalScrollbar.PageSize / 2;
+                if (step <= 0)
                 {
-                    num2 = 1;
+                    step = 1;
                 }
 
-                num += num2;
-                if (num > Base.VerticalScrollbar.Maximum)
+                position += step;
+                if (position > Base.VerticalScrollbar.Maximum)
                 {
-                    num = Base.VerticalScrollbar.Maximum;
+                    position = Base.VerticalScrollbar.Maximum;
                 }
 
-                Base.VerticalScrollbar.Position = num;
-                return num;
+                Base.VerticalScrollbar.Position = position;
+                return position;
             }
             catch
             {
