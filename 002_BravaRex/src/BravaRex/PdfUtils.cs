@@ -21,21 +21,21 @@ namespace BravaRex
                 byte[] bytes = File.ReadAllBytes(FileName);
 
                 MemoryStream outStream = new();
-                PdfReader r = new(bytes);
-                PdfStamper stamper = new(r, outStream);
+                PdfReader reader = new(bytes);
+                PdfStamper stamper = new(reader, outStream);
 
                 // Zero or less, as well as any value that fails to parse (-1), clears every page.
                 if (PageIndex <= 0)
                 {
-                    for (int a = 1; a <= r.NumberOfPages; a++)
+                    for (int page = 1; page <= reader.NumberOfPages; page++)
                     {
-                        PdfDictionary dic = r.GetPageN(a);
-                        if (dic == null)
+                        PdfDictionary pageDictionary = reader.GetPageN(page);
+                        if (pageDictionary == null)
                         {
                             continue;
                         }
 
-                        PdfDictionary resources = dic.GetAsDict(PdfName.Resources);
+                        PdfDictionary resources = pageDictionary.GetAsDict(PdfName.Resources);
                         if (resources == null)
                         {
                             continue;
@@ -57,16 +57,16 @@ namespace BravaRex
                 }
                 else
                 {
-                    if (PageIndex > r.NumberOfPages)
+                    if (PageIndex > reader.NumberOfPages)
                     {
                         // An index past the end is clamped to the last page.
-                        PageIndex = r.NumberOfPages;
+                        PageIndex = reader.NumberOfPages;
                     }
 
-                    PdfDictionary dic = r.GetPageN(PageIndex);
-                    if (dic != null)
+                    PdfDictionary pageDictionary = reader.GetPageN(PageIndex);
+                    if (pageDictionary != null)
                     {
-                        PdfDictionary resources = dic.GetAsDict(PdfName.Resources);
+                        PdfDictionary resources = pageDictionary.GetAsDict(PdfName.Resources);
                         if (resources != null)
                         {
                             PdfDictionary xobjects = resources.GetAsDict(PdfName.Xobject);
@@ -85,7 +85,7 @@ namespace BravaRex
                 // The stamper has to be closed before the stream is read, because it writes the
                 // PDF into outStream only then.
                 stamper.Dispose();
-                r.Dispose();
+                reader.Dispose();
 
                 // The whole file is read into memory at the start, so FileNameSave may be the same
                 // path as FileName.
